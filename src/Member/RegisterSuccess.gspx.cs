@@ -1,0 +1,13 @@
+namespace MisaLio.Member
+{
+	using Carpa.Web.Ajax;
+	using Carpa.Web.Script;
+
+	public class RegisterSuccess : Page
+	{
+        public override void Initialize()
+        {
+            base.Initialize();
+        }
+	}
+}

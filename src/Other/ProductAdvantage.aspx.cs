@@ -1,0 +1,13 @@
+using Carpa.Web.Script;
+
+
+namespace MisaLio.Other
+{
+	public class ProductAdvantage : Page
+	{
+		public override void Initialize()
+		{
+			base.Initialize();
+		}
+	}
+}

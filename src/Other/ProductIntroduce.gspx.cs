@@ -1,0 +1,15 @@
+using Carpa.Web.Script;
+using Carpa.Web.Ajax;
+using Carpa.Common;
+using Carpa.Dialog;
+
+namespace MisaLio.Other
+{
+    public class ProductIntroduce : Page
+    {
+        public override void Initialize()
+        {
+            base.Initialize();
+        }
+    }
+}

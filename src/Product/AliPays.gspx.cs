@@ -1,0 +1,17 @@
+namespace MisaLio.Product
+{
+	using Carpa.Web.Ajax;
+	using Carpa.Web.Script;
+
+	public class AliPays : Page
+	{
+        public override void Initialize()
+        {
+            base.Initialize();
+
+            Context["pagePath"] = AppUtils.CreatePathObject(new string[] { "false", "" },
+                new string[] { Context.ConvertUrl("~/Main.gspx") },
+                new string[0]);
+        }
+	}
+}
