@@ -206,6 +206,11 @@ namespace MisaLio
                            WebUtils.ConvertUrl(url));
     }
 
+	  public static IHashObject CreatePathObject(string[] paths, string[] urls)
+	  {
+	    return CreatePathObject(paths, urls, new string[0]);
+	  }
+
 	  /// <summary>
 	  /// Always fills four slots, path1 to path4. Slots past the given paths get null and havepathN
 	  /// false. Slots past the given urls get no urlN and isurlN false. Count is paths.Length, even

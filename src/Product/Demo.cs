@@ -2,7 +2,7 @@ using System;
 using Carpa.Web.Script;
 using Carpa.Web.Ajax;
 using Carpa.Common;
-using RalrarixServiceCenter;
+using NarniaServiceCenter;
 using System.Web;
 
 namespace MisaLio.Product

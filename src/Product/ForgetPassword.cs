@@ -1,6 +1,6 @@
 using Carpa.Common;
 using Carpa.Web.Script;
-using RalrarixServiceCenter;
+using NarniaServiceCenter;
 using Carpa.Web.Ajax;
 using System.Net.Mail;
 using NetEmail;

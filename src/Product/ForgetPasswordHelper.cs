@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using Carpa.Common;
 using Carpa.Web.Script;
 using NetEmail;
-using RalrarixServiceCenter;
+using NarniaServiceCenter;
 using System.Net.Mail;
 using System.Configuration;
 using System.Web;

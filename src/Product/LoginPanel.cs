@@ -3,7 +3,7 @@ using Carpa.Web.Script;
 using Carpa.Web.Ajax;
 using System.Web.Security;
 using MisaLio.Shop;
-using RalrarixServiceCenter;
+using NarniaServiceCenter;
 using System.Web;
 
 namespace MisaLio.Product

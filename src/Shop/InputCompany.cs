@@ -2,7 +2,7 @@ using System;
 using Carpa.Web.Script;
 using Carpa.Web.Script.UI;
 using Carpa.Common;
-using RalrarixServiceCenter;
+using NarniaServiceCenter;
 using Carpa.Web.Ajax;
 
 namespace MisaLio.Shop

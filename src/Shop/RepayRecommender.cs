@@ -1,8 +1,9 @@
 using System;
 using Carpa.Web.Script;
 using Carpa.Web.Ajax;
-using RalrarixServiceCenter;
+using NarniaServiceCenter;
 using System.Transactions;
+using UI = Carpa.Web.Script.UI;
 
 namespace MisaLio.Shop
 {

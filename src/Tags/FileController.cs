@@ -3,7 +3,7 @@ using Carpa.Web.Script.Content;
 using System.Web;
 using Carpa.Web.Script;
 using MisaLio.Shop;
-using RalrarixServiceCenter;
+using NarniaServiceCenter;
 using MisaLio.File;
 
 namespace MisaLio.Tags

@@ -1,0 +1,1 @@
+<%@ Application Inherits="MisaLio.Global" Language="C#" %>

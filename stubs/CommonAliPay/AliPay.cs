@@ -1,0 +1,26 @@
+// Stand-in for the Alipay member client, a billing service that is not rebuilt: it never makes a
+// member and always reports that the member could not be made.
+namespace CommonAliPay
+{
+    public class AliMember
+    {
+        public AliMember(string service, string partner, string key, string signType, string email, string name)
+        {
+            Service = service;
+            Email = email;
+            Name = name;
+        }
+
+        public string Service { get; private set; }
+        public string Email { get; private set; }
+        public string Name { get; private set; }
+    }
+
+    public class AliPay
+    {
+        public bool CreateAliMember(string gateway, AliMember member)
+        {
+            return false;
+        }
+    }
+}
