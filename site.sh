@@ -81,7 +81,7 @@ http {
 }
 CONF
     (cd "$SRC" && nohup fastcgi-mono-server4 /applications=/:"$SRC"/ /socket=tcp:127.0.0.1:"$FASTCGI_PORT" \
-        </dev/null >"$RUN/fastcgi.log" 2>&1 & echo $! > "$RUN/fastcgi.pid")
+        </dev/null >"$RUN/fastcgi.log" 2>&1 &)
     nginx -c "$RUN/nginx.conf" </dev/null >/dev/null 2>&1
     for _ in $(seq 120); do
         curl -sf -m 30 -o /dev/null "http://127.0.0.1:$PORT/Other/SiteMap.gspx" && break
@@ -92,8 +92,8 @@ CONF
 
 stop() {
     [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
-    [ -f "$RUN/fastcgi.pid" ] && kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
-    rm -f "$RUN/nginx.pid" "$RUN/fastcgi.pid"
+    pkill -f "fastcgi-mono-server4.exe /applications=/:$SRC/ " 2>/dev/null || true
+    rm -f "$RUN/nginx.pid"
     if [ -f "$RUN/mariadb.started" ]; then
         mysqladmin shutdown 2>/dev/null || true
         rm -f "$RUN/mariadb.started"
