@@ -60,7 +60,7 @@ namespace MisaLio.Tests
         static (int, object) Answer(HttpResponseMessage response)
         {
             string text = response.Content.ReadAsStringAsync().Result;
-            object value = text.Length == 0 || !response.Content.Headers.ContentType.MediaType.Contains("json") ? text : new JavaScriptSerializer().DeserializeObject(text);
+            object value = text.Length == 0 || text == "null" ? null : !response.Content.Headers.ContentType.MediaType.Contains("json") ? (object)text : new JavaScriptSerializer().DeserializeObject(text);
             return ((int)response.StatusCode, value);
         }
 

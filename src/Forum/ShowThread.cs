@@ -69,7 +69,7 @@ namespace MisaLio.Forum
                 Context["list"] = new ThreadDataSource(queryParams);
 
                 ShowThreadHelper handler = new ShowThreadHelper(dbHelper);
-                IHashObject viewSource = handler.DoQuery(queryParams.threadIssueId);
+                IHashObject viewSource = handler.DoQuery(queryParams.threadIssueId, this.canWriteBBS);
                 Context["viewSource"] = viewSource;
 
                 Context["maintitle"] = viewSource["maintitle"];
@@ -207,7 +207,7 @@ namespace MisaLio.Forum
             this.dbHelper = dbHelper;
         }
 
-        public IHashObject DoQuery(ulong threadIssueId)
+        public IHashObject DoQuery(ulong threadIssueId, bool canWriteBBS)
         {
             dbHelper.AddParameter("@issueid", threadIssueId);
             string selectClause = @"select a.id,b.photo,a.replynum,a.viewnum,b.name mainusername,b.id userid,b.issuecount,b.score,b.registerdatetime,a.adddatetime mainadddatetime,a.title maintitle,a.content maincontent,a.attachmentidlist 
@@ -217,8 +217,7 @@ namespace MisaLio.Forum
             viewSource["replyandview"] = string.Format("{0}/{1}", viewSource["replynum"].ToString(), viewSource["viewnum"].ToString());
 
 
-            ShowThread thread = new ShowThread();
-            viewSource["ismine"] = thread.canWriteBBS && AppUtils.LoginUserId.Equals(viewSource["userid"]);
+            viewSource["ismine"] = canWriteBBS && AppUtils.LoginUserId.Equals(viewSource["userid"]);
             return viewSource;
         }
 

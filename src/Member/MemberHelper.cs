@@ -83,9 +83,17 @@ namespace MisaLio.Member
             HomeLoginCookie.Expires = DateTime.Now.AddDays(-1);
             HttpContext.Current.Response.Cookies.Add(HomeLoginCookie);
 
+            HttpCookie loginCookie = HttpContext.Current.Request.Cookies["RalrarixForumLogin"];
             HttpCookie cookie = new HttpCookie("RalrarixForumLogin");
-            if (cookie["username"].ToString().Equals("false"))
+            if (loginCookie == null || loginCookie["rememberme"] != "true")
                 cookie.Expires = DateTime.Now.AddDays(-1);
+            else
+            {
+                // 记住用户名，但不再保存密码
+                cookie["username"] = loginCookie["username"];
+                cookie["rememberme"] = "true";
+                cookie.Expires = DateTime.Now.AddDays(5);
+            }
             HttpContext.Current.Response.Cookies.Add(cookie);
         }
 
@@ -171,7 +179,7 @@ namespace MisaLio.Member
         {
             userName = string.Empty;
             password = string.Empty;
-            HttpCookie cookie = HttpContext.Current.Request.Cookies["MisaLioLogin"];
+            HttpCookie cookie = HttpContext.Current.Request.Cookies["RalrarixForumLogin"];
             if (cookie != null)
             {
                 userName = HttpUtility.UrlDecode(cookie["username"]);

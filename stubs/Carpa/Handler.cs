@@ -76,15 +76,13 @@ namespace Carpa.Web.Script
             Page page = (Page)Activator.CreateInstance(type);
             try
             {
-                if (!CheckLogin(context, type))
-                    return;
                 string method = context.Request.QueryString["Method"];
                 string adapter = context.Request.QueryString["Adapter"];
                 if (method != null)
                     CallMethod(context, page);
                 else if (adapter != null)
                     CallAdapter(context, type, adapter);
-                else
+                else if (CheckLogin(context, type))
                     RunPage(context, page);
             }
             finally
@@ -93,6 +91,7 @@ namespace Carpa.Web.Script
             }
         }
 
+        /// <summary>A page request for a [NeedLogin] page with nobody logged in goes to the login page.</summary>
         static bool CheckLogin(HttpContext context, Type type)
         {
             if (!type.IsDefined(typeof(NeedLoginAttribute), true) || Page.LoginSessionKey == null)
