@@ -48,11 +48,12 @@ namespace MisaLio.Tests
                 throw new Exception(path + " answered " + (int)response.StatusCode + ": " + response.Content.ReadAsStringAsync().Result);
         }
 
-        /// <summary>Calls a web method with the form fields; answers (status, parsed JSON).</summary>
+        /// <summary>Calls a web method (none: a grid's data adapter named in the path) with the form fields; answers (status, parsed JSON).</summary>
         public (int Status, object Value) Call(string path, string method, params (string Name, object Value)[] fields)
         {
             var form = fields.Select(f => new KeyValuePair<string, string>(f.Name, FieldText(f.Value)));
-            HttpResponseMessage response = client.PostAsync(Url + path + (path.Contains("?") ? "&" : "?") + "Method=" + method,
+            string url = Url + path + (method == "" ? "" : (path.Contains("?") ? "&" : "?") + "Method=" + method);
+            HttpResponseMessage response = client.PostAsync(url,
                 new FormUrlEncodedContent(form)).Result;
             return Answer(response);
         }
@@ -90,7 +91,11 @@ namespace MisaLio.Tests
             var content = new MultipartFormDataContent();
             content.Add(new StringContent(new JavaScriptSerializer().Serialize(data ?? new Dictionary<string, object>())), "data");
             foreach (var file in files)
-                content.Add(new ByteArrayContent(file.Content), file.Field, file.FileName);
+            {
+                var part = new ByteArrayContent(file.Content);
+                part.Headers.TryAddWithoutValidation("Content-Disposition", "form-data; name=\"" + file.Field + "\"; filename=\"" + file.FileName + "\"");
+                content.Add(part);
+            }
             return Answer(client.PostAsync(Url + path + "?Method=" + method, content).Result);
         }
 
