@@ -182,7 +182,7 @@ namespace MisaLio.Tests
                 string stamp = Site.NewName("");
                 NewInfoNews(manager, "最新置顶公告标题超过十八个字的很长很长的标题" + stamp, true);
                 string logo = Logo(manager);
-                NewFeedback(manager, logo, "面板见证标题很长很长很长" + stamp);
+                NewFeedback(manager, logo, "面板见证标题很长很长很长" + stamp, -1);
                 Site.Execute("insert into newslink (id, type, title, url, datetime) values (@a, 1, '公司动态标题超过十八个字的很长很长很长的标题', 'http://n/1', now()), (@b, 2, '媒体报道', 'http://n/2', now())", ("a", 1 + new Random().Next(1, 1000000)), ("b", 2000001 + new Random().Next(1, 1000000)));
                 Site.Execute("insert into periodical (id, title, url, date) values (@a, '期刊标题超过十五个字的很长很长很长的', 'http://p/1', now())", ("a", new Random().Next(1, 1000000)));
                 Site.Execute("insert into customeraward (id, customername, awarddescription, datetime) values (@a, '获奖客户', '获奖说明超过二十个字的很长很长很长很长很长很长的', now())", ("a", new Random().Next(1, 1000000)));
@@ -251,7 +251,7 @@ namespace MisaLio.Tests
             using (Site site = new Site())
             {
                 Assert.Equal(12, Regex.Matches(site.Page("/Other/VideoTeach.gspx?RunParams=1"), "<td class=\"title\">").Count);
-                Assert.Equal(0, Regex.Matches(site.Page("/Other/VideoTeach.gspx?RunParams=9"), "<td class=\"title\">").Count);
+                Assert.Empty(Regex.Matches(site.Page("/Other/VideoTeach.gspx?RunParams=9"), "<td class=\"title\">"));
                 string all = site.Page("/Other/VideoList.gspx?productid=0");
                 Assert.Contains("<td class=\"typename\">G3网店版</td>", all);
                 Assert.Contains("视频教程列表", all);
@@ -294,6 +294,7 @@ namespace MisaLio.Tests
             {
                 manager.LoginAsManager();
                 ulong feedback = NewFeedback(manager, Logo(manager), Site.NewName("订阅见证"));
+                Site.Execute("update customerfeedbacks set adddatetime=date_add(now(), interval 1 hour) where id=@id", ("id", feedback));
                 ulong id = (ulong)new Random().Next(1, 1000000);
                 Site.Execute("insert into updatelog (id, productid, type, title, datetime) values (@id, 1, 2, 'G3计划', date_add(now(), interval 1 hour))", ("id", id));
                 var thread = ((Dictionary<string, object>)manager.Ok("/Forum/EditIssue.gspx", "NewIssue", ("boardId", 21), ("data", Site.Data(("title", "推荐帖"), ("content", "c"), ("attachmentfiles", "")))))["id"];

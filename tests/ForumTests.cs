@@ -90,7 +90,7 @@ namespace MisaLio.Tests
                 Assert.Contains("/Forum/ShowThread.gspx?Id=" + thread, page);
                 Assert.Contains("<td class=\"replyandview\">0/0</td>", page);
                 string found = site.Page("/Forum/ShowBoard.gspx?Id=" + Board + "&SearchTitle=" + Uri.EscapeDataString(title));
-                Assert.Equal(1, Regex.Matches(found, "<td class=\"id\">").Count);
+                Assert.Single(Regex.Matches(found, "<td class=\"id\">"));
                 Assert.Contains("<td id=\"isSearch\">true</td>", found);
                 Assert.Contains(thread.ToString(), site.Page("/Forum/ShowBoard.gspx?Id=" + Board + "&SearchAuthor=" + name + "&searchContent=" + Uri.EscapeDataString(title)));
                 Assert.Contains("找不到论坛版块！", site.Get("/Forum/ShowBoard.gspx?Id=99").Content.ReadAsStringAsync().Result);
