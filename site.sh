@@ -54,6 +54,7 @@ reset_db() {
 }
 
 start_site() {
+    stop_site
     mkdir -p "$RUN/nginx"
     cat > "$RUN/nginx.conf" <<CONF
 worker_processes 1;
@@ -90,10 +91,14 @@ CONF
     echo "The site is at http://127.0.0.1:$PORT/Main.gspx (stop it with ./site.sh stop)"
 }
 
-stop() {
+stop_site() {
     [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
     pkill -f "fastcgi-mono-server4.exe /applications=/:$SRC/ " 2>/dev/null || true
     rm -f "$RUN/nginx.pid"
+}
+
+stop() {
+    stop_site
     if [ -f "$RUN/mariadb.started" ]; then
         mysqladmin shutdown 2>/dev/null || true
         rm -f "$RUN/mariadb.started"
