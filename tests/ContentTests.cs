@@ -11,7 +11,7 @@ namespace MisaLio.Tests
     {
         static string Logo(Site site)
         {
-            return (string)site.Upload("/File/SingleFileUploader.gspx", "SaveData", null, ("File", "logo.png", new byte[0]).WithPng()).Value;
+            return (string)site.Upload("/File/SingleFileUploader.gspx", "SaveData", null, ("File", "logo.png", FileTests.Png(8, 8))).Value;
         }
 
         static ulong NewFeedback(Site manager, string logo, string title, int daysAgo = 0)
@@ -328,20 +328,6 @@ namespace MisaLio.Tests
                 Assert.Contains(Site.Url + "/Other/InfoNews.gspx", panel);
                 Assert.Contains("/skin/R1Panel/tm1.gif", site.Page("/Tags/RPanel.gspx?Width=100"));
                 Assert.Contains("/skin/R1Panel/tr1.gif", site.Page("/Tags/SurroundPanel.gspx?Width=100"));
-            }
-        }
-    }
-
-    static class PngFile
-    {
-        /// <summary>The file with a small PNG picture as its content.</summary>
-        public static (string, string, byte[]) WithPng(this (string Field, string Name, byte[] Content) file)
-        {
-            using (var bitmap = new System.Drawing.Bitmap(8, 8))
-            using (var stream = new System.IO.MemoryStream())
-            {
-                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-                return (file.Field, file.Name, stream.ToArray());
             }
         }
     }

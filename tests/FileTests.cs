@@ -12,7 +12,7 @@ namespace MisaLio.Tests
     {
         static readonly string WebRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(FileTests).Assembly.Location), "..", "..", "src"));
 
-        static byte[] Png(int width, int height)
+        internal static byte[] Png(int width, int height)
         {
             using (Bitmap bitmap = new Bitmap(width, height))
             using (MemoryStream stream = new MemoryStream())
