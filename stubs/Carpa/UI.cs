@@ -118,7 +118,6 @@ namespace Carpa.Web.Script.Content
         static int lastId;
         string clientId;
         readonly CssStyleCollection style = new CssStyleCollection();
-        internal readonly Dictionary<string, object> ScriptProperties = new Dictionary<string, object>();
 
         public ContentControl()
         {
@@ -154,9 +153,9 @@ namespace Carpa.Web.Script.Content
         {
         }
 
+        /// <summary>A property of the tag's client script object; no client script is written here.</summary>
         protected void AddScriptProperty(string name, object value)
         {
-            ScriptProperties[name] = value;
         }
 
         protected virtual void BeginRender(HtmlTextWriter writer)

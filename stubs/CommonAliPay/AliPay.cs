@@ -6,14 +6,7 @@ namespace CommonAliPay
     {
         public AliMember(string service, string partner, string key, string signType, string email, string name)
         {
-            Service = service;
-            Email = email;
-            Name = name;
         }
-
-        public string Service { get; private set; }
-        public string Email { get; private set; }
-        public string Name { get; private set; }
     }
 
     public class AliPay
