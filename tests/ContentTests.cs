@@ -183,10 +183,10 @@ namespace MisaLio.Tests
                 NewInfoNews(manager, "最新置顶公告标题超过十八个字的很长很长的标题" + stamp, true);
                 string logo = Logo(manager);
                 NewFeedback(manager, logo, "面板见证标题很长很长很长" + stamp, -1);
-                Site.Execute("insert into newslink (id, type, title, url, datetime) values (@a, 1, '公司动态标题超过十八个字的很长很长很长的标题', 'http://n/1', now()), (@b, 2, '媒体报道', 'http://n/2', now())", ("a", 1 + new Random().Next(1, 1000000)), ("b", 2000001 + new Random().Next(1, 1000000)));
-                Site.Execute("insert into periodical (id, title, url, date) values (@a, '期刊标题超过十五个字的很长很长很长的', 'http://p/1', now())", ("a", new Random().Next(1, 1000000)));
-                Site.Execute("insert into customeraward (id, customername, awarddescription, datetime) values (@a, '获奖客户', '获奖说明超过二十个字的很长很长很长很长很长很长的', now())", ("a", new Random().Next(1, 1000000)));
-                Site.Execute("insert into partnerlink (id, name, url, picurl, orderindex) values (@a, '伙伴', 'http://partner.example', 'images/partner.gif', 1)", ("a", new Random().Next(1, 1000000)));
+                Site.Execute("insert into newslink (id, type, title, url, datetime) values (@a, 1, '公司动态标题超过十八个字的很长很长很长的标题', 'http://n/1', now()), (@b, 2, '媒体报道', 'http://n/2', now())", ("a", Site.NewId()), ("b", Site.NewId()));
+                Site.Execute("insert into periodical (id, title, url, date) values (@a, '期刊标题超过十五个字的很长很长很长的', 'http://p/1', now())", ("a", Site.NewId()));
+                Site.Execute("insert into customeraward (id, customername, awarddescription, datetime) values (@a, '获奖客户', '获奖说明超过二十个字的很长很长很长很长很长很长的', now())", ("a", Site.NewId()));
+                Site.Execute("insert into partnerlink (id, name, url, picurl, orderindex) values (@a, '伙伴', 'http://partner.example', 'images/partner.gif', 1)", ("a", Site.NewId()));
 
                 string infoPanel = manager.Page("/Other/InfoNewsPanel.gspx");
                 Assert.Contains("最新置顶公告标题超过十八个字的...", infoPanel);
@@ -260,7 +260,7 @@ namespace MisaLio.Tests
                 Assert.Matches("<td id=\"downUrl\">" + Site.Url + "/+Video/G3Eshop/3.flv</td>", video);
                 Assert.Contains("player.swf", video);
 
-                ulong id = (ulong)new Random().Next(1, 1000000);
+                ulong id = (ulong)Site.NewId();
                 Site.Execute("insert into updatelog (id, productid, type, title, datetime) values (@id, 2, 1, '升级日志标题', now())", ("id", id));
                 string log = site.Page("/Other/UpgradeSchemeList.gspx?productid=2");
                 Assert.Contains("<td class=\"typename\">日志</td>", log);
@@ -295,7 +295,7 @@ namespace MisaLio.Tests
                 manager.LoginAsManager();
                 ulong feedback = NewFeedback(manager, Logo(manager), Site.NewName("订阅见证"));
                 Site.Execute("update customerfeedbacks set adddatetime=date_add(now(), interval 1 hour) where id=@id", ("id", feedback));
-                ulong id = (ulong)new Random().Next(1, 1000000);
+                ulong id = (ulong)Site.NewId();
                 Site.Execute("insert into updatelog (id, productid, type, title, datetime) values (@id, 1, 2, 'G3计划', date_add(now(), interval 1 hour))", ("id", id));
                 var thread = ((Dictionary<string, object>)manager.Ok("/Forum/EditIssue.gspx", "NewIssue", ("boardId", 21), ("data", Site.Data(("title", "推荐帖"), ("content", "c"), ("attachmentfiles", "")))))["id"];
                 Site.Execute("insert into issuerecommend (id, issueid, title, orderindex) values (@id, @id, '推荐帖', -1)", ("id", thread));

@@ -87,7 +87,7 @@ namespace MisaLio.Tests
                 Assert.Contains("<td class=\"name\">boss</td>", page);
 
                 Assert.Equal((500, (object)"推荐人【没有这个人】不存在！"), site.Call("/Shop/InputOrder.gspx", "CreateOrder", ("data", Site.Data(("id", 1), ("productid", 1), ("recommendername", "没有这个人"), ("items", new object[0])))));
-                Site.Execute("insert into orders (id, type, status, createtime) values (@id, 1, 0, date_sub(now(), interval 31 minute))", ("id", new Random().Next(1, 1000000)));
+                Site.Execute("insert into orders (id, type, status, createtime) values (@id, 1, 0, date_sub(now(), interval 31 minute))", ("id", Site.NewId()));
                 string orderId = CreateOrder(site, company, "", (1001, 2), (0, 5));
                 Assert.Equal(1200m, Convert.ToDecimal(Site.Scalar("select total from orders where id=@id and status=0", ("id", orderId))));
                 Assert.Equal(1L, Convert.ToInt64(Site.Scalar("select count(*) from orderitems where orderid=@id and price=600", ("id", orderId))));

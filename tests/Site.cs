@@ -137,6 +137,14 @@ namespace MisaLio.Tests
         }
 
         static int counter;
+        static readonly Random random = new Random();
+
+        /// <summary>An id for a row a test inserts itself, far below the ids the site makes.</summary>
+        public static int NewId()
+        {
+            lock (random)
+                return random.Next(1, 1000000000);
+        }
 
         /// <summary>A name no test has used in this run.</summary>
         public static string NewName(string prefix)
