@@ -92,7 +92,7 @@ namespace MisaLio.Tests
         }
 
         [Fact]
-        public void CustomersOfTheFirstTradeTypeArePagedAddedEditedAndDeleted()
+        public void CustomersOfEachTradeTypeArePagedAddedEditedAndDeleted()
         {
             using (Site manager = new Site())
             {
@@ -105,6 +105,11 @@ namespace MisaLio.Tests
                 Assert.Contains("<td class=\"GridCellClass\">GridGrayCell</td>", list);
                 Assert.Matches(name + "乙</td>.*<td class=\"GridCellClass\"></td>|<td class=\"GridCellClass\"></td>.*" + name + "乙", list);
                 Assert.Contains("<td class=\"color\">white</td>", list);
+                var secondType = (Dictionary<string, object>)manager.Ok("/Other/EditTradeType.gspx", "AddTradeType", ("data", Site.Data(("name", Site.NewName("行业")))));
+                manager.Ok("/Other/EditCustomer.gspx", "AddCustomer", ("data", Site.Data(("name", name + "丁"), ("tradetypeid", secondType["id"]))));
+                string secondList = manager.Page("/Other/CustomerList.gspx?tradetypeid=" + secondType["id"]);
+                Assert.Contains(name + "丁", secondList);
+                Assert.DoesNotContain(name + "乙", secondList);
                 Assert.Contains(name + "甲", manager.Page("/Other/EditCustomer.gspx?Mode=Edit&Id=" + first["id"]));
                 manager.Ok("/Other/EditCustomer.gspx", "ModifyCustomer", ("data", Site.Data(("id", first["id"]), ("name", name + "丙"), ("tradetype", "x"))));
                 Assert.Contains(name + "丙", manager.Page("/Other/CustomerList.gspx"));

@@ -38,10 +38,13 @@ namespace MisaLio.Tests
         }
 
         [Fact]
-        public void UploadSavesEachFileWithAThumbnailForPicturesAndRefusesTheWholePostOnABadFile()
+        public void UploadSavesEachFileOfAMemberWithAThumbnailForPicturesAndRefusesTheWholePostOnABadFile()
         {
             using (Site site = new Site())
             {
+                Assert.Equal(302, site.Upload("/File/FilesUploader.gspx", "SaveData", null, ("File1", "picture.png", Png(20, 10))).Status);
+                Assert.Equal(0L, Convert.ToInt64(Site.Scalar("select count(*) from userfiles where userid=0")));
+                Assert.False(Directory.Exists(Path.Combine(WebRoot, "data", "0")));
                 string name = site.Register("uploader");
                 string[] ids = UploadPictureAndText(site);
                 Assert.Equal(10, ids.Length);

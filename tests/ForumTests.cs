@@ -14,7 +14,7 @@ namespace MisaLio.Tests
         static ulong NewThread(Site site, string title, int board = Board, string attachments = "")
         {
             var issue = (Dictionary<string, object>)site.Ok("/Forum/EditIssue.gspx", "NewIssue", ("boardId", board),
-                ("data", Site.Data(("title", title), ("content", "内容 " + title), ("attachmentfiles", attachments))));
+                ("data", Site.Data(("title", title), ("content", "<p>内容 <b>" + title + "</b></p>"), ("attachmentfiles", attachments))));
             return Convert.ToUInt64(issue["id"]);
         }
 
@@ -129,16 +129,18 @@ namespace MisaLio.Tests
         }
 
         [Fact]
-        public void NewThreadAndReplyUpdateTheBoardTheThreadAndTheScores()
+        public void NewThreadWithHtmlAndReplyUpdateTheBoardTheThreadAndTheScores()
         {
             using (Site site = new Site())
             {
-                Assert.Equal((500, (object)"请先登录，再发表文章。"), site.Call("/Forum/EditIssue.gspx", "NewIssue", ("boardId", Board), ("data", Site.Data(("title", "t"), ("content", "c")))));
+                Assert.Equal(302, site.Call("/Forum/EditIssue.gspx", "NewIssue", ("boardId", Board), ("data", Site.Data(("title", "t"), ("content", "c")))).Status);
                 string name = site.Register("writer");
                 Assert.Contains("<td id=\"mode\">newissue</td>", site.Page("/Forum/EditIssue.gspx?BoardId=" + Board));
                 int threads = Convert.ToInt32(Site.Scalar("select threadnumber from board where id=@id", ("id", Board)));
                 string title = Site.NewName("新帖");
                 ulong thread = NewThread(site, title);
+                Assert.Equal("<p>内容 <b>" + title + "</b></p>", Site.Scalar("select content from issue where id=@id", ("id", thread)));
+                Assert.Contains("&lt;p&gt;内容 &lt;b&gt;" + title + "&lt;/b&gt;&lt;/p&gt;", site.Page("/Forum/ShowThread.gspx?Id=" + thread));
                 Assert.Equal(12, UserInt("score", name));
                 Assert.Equal(1, UserInt("issuecount", name));
                 Assert.Equal(threads + 1, Convert.ToInt32(Site.Scalar("select threadnumber from board where id=@id", ("id", Board))));

@@ -125,7 +125,7 @@ namespace MisaLio.Tests
         {
             using (Site site = new Site())
             {
-                Assert.Equal((500, (object)"没有登录！"), site.Call("/Member/ModifyPassword.gspx", "ChangePassword", ("newPassword", "n"), ("oldPassword", "o")));
+                Assert.Equal(302, site.Call("/Member/ModifyPassword.gspx", "ChangePassword", ("newPassword", "n"), ("oldPassword", "o")).Status);
                 string name = site.Register();
                 Assert.Equal((500, (object)"密码不正确"), site.Call("/Member/ModifyPassword.gspx", "ChangePassword", ("newPassword", "new1"), ("oldPassword", "bad")));
                 site.Ok("/Member/ModifyPassword.gspx", "ChangePassword", ("newPassword", "new1"), ("oldPassword", "secret1"));

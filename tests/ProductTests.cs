@@ -14,11 +14,11 @@ namespace MisaLio.Tests
     public class ProductTests
     {
         /// <summary>Registers a company for a product through the site; answers the site's answer.</summary>
-        public static Dictionary<string, object> RegisterCompany(Site site, int productId, string companyName, string adminName = "admin", string password = "pw1", bool regAlipay = false)
+        public static Dictionary<string, object> RegisterCompany(Site site, int productId, string companyName, string adminName = "admin", string password = "pw1", bool regAlipay = false, string email = null)
         {
             return (Dictionary<string, object>)site.Ok("/Product/Register.gspx", "RegisterProduct", ("data", Site.Data(
                 ("verifycode", site.VerificationCode()), ("productid", productId), ("companyname", companyName), ("adminname", adminName),
-                ("adminpassword", password), ("email", adminName + "@example.com"), ("contactor", "张三"), ("phone", "010-1234"), ("regalipay", regAlipay))));
+                ("adminpassword", password), ("email", email ?? adminName + "@example.com"), ("contactor", "张三"), ("phone", "010-1234"), ("regalipay", regAlipay))));
         }
 
         static int Counter(string name)
@@ -139,6 +139,8 @@ namespace MisaLio.Tests
                     ("data", Site.Data(("verifycode", site.VerificationCode()), ("productid", 1), ("companyname", companyName), ("adminname", admin))));
                 Assert.Contains("不是公司", (string)send(company, "nobody").Value);
                 Assert.Equal(500, send("没有的公司", "boss").Status);
+                RegisterCompany(site, 1, company + "乙", "boss", "old1", email: "not-an-address");
+                Assert.Equal((500, (object)"管理员邮箱地址错误！"), send(company + "乙", "boss"));
 
                 TcpListener listener = new TcpListener(IPAddress.Loopback, 25);
                 listener.Start();

@@ -78,11 +78,13 @@ namespace Carpa.Web.Script
             {
                 string method = context.Request.QueryString["Method"];
                 string adapter = context.Request.QueryString["Adapter"];
+                if (!CheckLogin(context, type))
+                    return;
                 if (method != null)
                     CallMethod(context, page);
                 else if (adapter != null)
                     CallAdapter(context, type, adapter);
-                else if (CheckLogin(context, type))
+                else
                     RunPage(context, page);
             }
             finally
@@ -91,7 +93,7 @@ namespace Carpa.Web.Script
             }
         }
 
-        /// <summary>A page request for a [NeedLogin] page with nobody logged in goes to the login page.</summary>
+        /// <summary>A request for a [NeedLogin] page (its view, methods or adapter) with nobody logged in goes to the login page.</summary>
         static bool CheckLogin(HttpContext context, Type type)
         {
             if (!type.IsDefined(typeof(NeedLoginAttribute), true) || Page.LoginSessionKey == null)
@@ -130,7 +132,7 @@ namespace Carpa.Web.Script
         {
             Type adapterType = pageType.GetNestedTypes().First(t => typeof(DataAdapter).IsAssignableFrom(t));
             DataAdapter adapter = (DataAdapter)Activator.CreateInstance(adapterType);
-            adapter.SetData(ParseJson(context.Request.Form["data"]) as IHashObject ?? new HashObject());
+            adapter.SetData(ParseJson(context.Request.Unvalidated.Form["data"]) as IHashObject ?? new HashObject());
             Answer(context, () => adapterType.GetMethod(action).Invoke(adapter, null));
         }
 
@@ -187,7 +189,7 @@ namespace Carpa.Web.Script
         static object Bind(HttpRequest request, ParameterInfo parameter)
         {
             Type type = parameter.ParameterType;
-            string text = request.Form[parameter.Name] ?? request.QueryString[parameter.Name];
+            string text = request.Unvalidated.Form[parameter.Name] ?? request.Unvalidated.QueryString[parameter.Name];
             if (type.IsAssignableFrom(typeof(HashObject)))
             {
                 HashObject data = ParseJson(text) as HashObject ?? new HashObject();
@@ -362,6 +364,16 @@ namespace Carpa.Web.Script
                 foreach (string key in sql.QueryParams.Keys.ToList())
                     if (context.Request[key] != null)
                         sql.QueryParams[key] = context.Request[key];
+            }
+            else
+            {
+                // a generic source: the public fields of its query params
+                FieldInfo paramsField = source.GetType().GetField("queryParams", BindingFlags.NonPublic | BindingFlags.Instance);
+                object queryParams = paramsField == null ? null : paramsField.GetValue(source);
+                if (queryParams != null)
+                    foreach (FieldInfo field in queryParams.GetType().GetFields())
+                        if (context.Request[field.Name] != null)
+                            field.SetValue(queryParams, Convert.ChangeType(context.Request[field.Name], field.FieldType));
             }
             int pageIndex = Math.Max(1, Convert.ToInt32(context.Request["PageIndex"] ?? "1"));
             int count = source.GetCount();

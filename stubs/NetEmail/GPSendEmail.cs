@@ -29,7 +29,6 @@ namespace NetEmail
     public class GPSendEmailClass : IGPSendEmail
     {
         public string FromEmail { get; set; }
-        public string ToEmail { get; set; }
         public string Subject { get; set; }
         public string Message { get; set; }
         public bool IsBodyHtml { get; set; }
@@ -38,6 +37,19 @@ namespace NetEmail
         public string ServerHost { get; set; }
         public int Port { get; set; }
         public GPAuthType AuthType { get; set; }
+
+        string toEmail;
+
+        /// <summary>Refuses an address that mail can't be sent to.</summary>
+        public string ToEmail
+        {
+            get { return toEmail; }
+            set
+            {
+                new MailAddress(value);
+                toEmail = value;
+            }
+        }
 
         public bool Send()
         {
