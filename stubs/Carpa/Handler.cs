@@ -199,6 +199,12 @@ namespace Carpa.Web.Script
             }
             if (text == null)
                 return type.IsValueType ? Activator.CreateInstance(type) : null;
+            return FromText(text, type);
+        }
+
+        /// <summary>A request value as a parameter, field or property of the given type takes it.</summary>
+        internal static object FromText(string text, Type type)
+        {
             if (type == typeof(string))
                 return text;
             if (type.IsEnum)
@@ -241,7 +247,7 @@ namespace Carpa.Web.Script
             {
                 PropertyInfo property = name == null ? null : type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (property != null && property.CanWrite)
-                    property.SetValue(control, Convert.ChangeType(context.Request.QueryString[name], property.PropertyType));
+                    property.SetValue(control, FromText(context.Request.QueryString[name], property.PropertyType));
             }
             StringWriter html = new StringWriter();
             control.RenderTag(new HtmlTextWriter(html));
@@ -373,7 +379,7 @@ namespace Carpa.Web.Script
                 if (queryParams != null)
                     foreach (FieldInfo field in queryParams.GetType().GetFields())
                         if (context.Request[field.Name] != null)
-                            field.SetValue(queryParams, Convert.ChangeType(context.Request[field.Name], field.FieldType));
+                            field.SetValue(queryParams, ScriptHandler.FromText(context.Request[field.Name], field.FieldType));
             }
             int pageIndex = Math.Max(1, Convert.ToInt32(context.Request["PageIndex"] ?? "1"));
             int count = source.GetCount();
