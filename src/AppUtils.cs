@@ -378,7 +378,7 @@ namespace MisaLio
           index = message.IndexOf(" ");
           if (index > 0)
           {
-            message = message.Substring(0, index-1).Trim();
+            message = message.Substring(0, index).Trim();
           }
         }
         return new Exception(message);

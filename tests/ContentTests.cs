@@ -78,6 +78,7 @@ namespace MisaLio.Tests
                 Assert.Contains(title + "改", manager.Page("/Other/CustomerFeedbackDetail.gspx?Id=" + id));
                 Assert.Equal((500, (object)"只有管理员才能编辑!"), member.Call("/Other/CustomerFeedbackDetail.gspx", "DeleteCustomerFeedback", ("id", id)));
                 manager.Ok("/Other/CustomerFeedbackDetail.gspx", "DeleteCustomerFeedback", ("id", id));
+                Assert.DoesNotContain(title, manager.Page("/Other/Customerfb.gspx"));
                 Assert.Contains("找不到客户信息", Error(manager, "/Other/CustomerFeedbackDetail.gspx?Id=" + id));
                 ulong second = NewFeedback(manager, Logo(manager), title + "二");
                 manager.Ok("/Other/CustomerFeedback.gspx", "DeleteCustomerFeedback", ("id", second));
@@ -95,10 +96,13 @@ namespace MisaLio.Tests
         public void CustomersOfEachTradeTypeArePagedAddedEditedAndDeleted()
         {
             using (Site manager = new Site())
+            using (Site member = new Site())
             {
                 manager.LoginAsManager();
+                member.Register();
                 string tradeType = FirstTradeType(manager);
                 string name = Site.NewName("客户");
+                Assert.Equal((500, (object)"只有管理员才能编辑!"), member.Call("/Other/EditCustomer.gspx", "AddCustomer", ("data", Site.Data(("name", name + "甲"), ("tradetypeid", tradeType)))));
                 var first = (Dictionary<string, object>)manager.Ok("/Other/EditCustomer.gspx", "AddCustomer", ("data", Site.Data(("name", name + "甲"), ("tradetypeid", tradeType))));
                 manager.Ok("/Other/EditCustomer.gspx", "AddCustomer", ("data", Site.Data(("name", name + "乙"), ("tradetypeid", tradeType))));
                 string list = manager.Page("/Other/CustomerList.gspx");
@@ -113,6 +117,7 @@ namespace MisaLio.Tests
                 Assert.Contains(name + "甲", manager.Page("/Other/EditCustomer.gspx?Mode=Edit&Id=" + first["id"]));
                 manager.Ok("/Other/EditCustomer.gspx", "ModifyCustomer", ("data", Site.Data(("id", first["id"]), ("name", name + "丙"), ("tradetype", "x"))));
                 Assert.Contains(name + "丙", manager.Page("/Other/CustomerList.gspx"));
+                Assert.Equal((500, (object)"只有管理员才能编辑!"), member.Call("/Other/CustomerList.gspx", "DeleteCustomer", ("id", first["id"])));
                 manager.Ok("/Other/CustomerList.gspx", "DeleteCustomer", ("id", first["id"]));
                 Assert.DoesNotContain(name + "丙", manager.Page("/Other/CustomerList.gspx"));
                 string panel = manager.Page("/Other/CustomerListPanel.gspx");
@@ -191,7 +196,7 @@ namespace MisaLio.Tests
                 Site.Execute("insert into newslink (id, type, title, url, datetime) values (@a, 1, '公司动态标题超过十八个字的很长很长很长的标题', 'http://n/1', now()), (@b, 2, '媒体报道', 'http://n/2', now())", ("a", Site.NewId()), ("b", Site.NewId()));
                 Site.Execute("insert into periodical (id, title, url, date) values (@a, '期刊标题超过十五个字的很长很长很长的', 'http://p/1', now())", ("a", Site.NewId()));
                 Site.Execute("insert into customeraward (id, customername, awarddescription, datetime) values (@a, '获奖客户', '获奖说明超过二十个字的很长很长很长很长很长很长的', now())", ("a", Site.NewId()));
-                Site.Execute("insert into partnerlink (id, name, url, picurl, orderindex) values (@a, '伙伴', 'http://partner.example', 'images/partner.gif', 1)", ("a", Site.NewId()));
+                Site.Execute("insert into partnerlink (id, name, url, picurl, orderindex) values (@a, '伙伴', 'http://partner.example', 'images/partner.gif', 1), (@b, '伙伴二', 'https://partner.example', 'https://partner.example/logo.gif', 2)", ("a", Site.NewId()), ("b", Site.NewId()));
 
                 string infoPanel = manager.Page("/Other/InfoNewsPanel.gspx");
                 Assert.Contains("最新置顶公告标题超过十八个字的...", infoPanel);
@@ -214,7 +219,9 @@ namespace MisaLio.Tests
                 Assert.Contains("<td class=\"pname\">G3网店版</td>", fb);
                 Assert.Contains("媒体报道", fb);
                 Assert.Contains("<font style=\"color:red\">获奖客户</font>获奖说明超过二十个字的很长很长很长很长很...", System.Net.WebUtility.HtmlDecode(fb));
-                Assert.Contains("<a href='http://partner.example' target='_blank'><img src='" + Site.Url + "/images/partner.gif'", System.Net.WebUtility.HtmlDecode(manager.Page("/Other/PartnerPanel.gspx")));
+                string partners = System.Net.WebUtility.HtmlDecode(manager.Page("/Other/PartnerPanel.gspx"));
+                Assert.Contains("<a href='http://partner.example' target='_blank'><img src='" + Site.Url + "/images/partner.gif'", partners);
+                Assert.Contains("<img src='https://partner.example/logo.gif'", partners);
                 Assert.Contains("~/Other/AboutContent.gspx", manager.Page("/Other/HonorRightBlock.gspx"));
                 Assert.Contains("/Other/QuickStart.gspx?Pos=qstart4", manager.Page("/Other/NewbiePanel.gspx"));
             }
@@ -263,6 +270,7 @@ namespace MisaLio.Tests
                 Assert.Contains("在线CRM E5", site.Page("/Other/VideoList.gspx?productid=4"));
                 string video = site.Page("/Other/VideoDetails.gspx?productid=5&file=3.flv&title=abc");
                 Assert.Matches("<td id=\"downUrl\">" + Site.Url + "/+Video/G3Eshop/3.flv</td>", video);
+                Assert.Contains("/G3Eshop/it&amp;#39;s.flv&amp;vcastr_title=", site.Page("/Other/VideoDetails.gspx?productid=5&file=it's.flv&title=abc"));
                 Assert.Contains("player.swf", video);
 
                 ulong id = (ulong)Site.NewId();

@@ -10,7 +10,7 @@ namespace MisaLio.Tests
     /// <summary>Files: uploads with thumbnails, the file manager, the picture selector, downloads and the URL service.</summary>
     public class FileTests
     {
-        static readonly string WebRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(FileTests).Assembly.Location), "..", "..", "src"));
+        internal static readonly string WebRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(FileTests).Assembly.Location), "..", "..", "src"));
 
         internal static byte[] Png(int width, int height)
         {
@@ -67,14 +67,14 @@ namespace MisaLio.Tests
         }
 
         [Fact]
-        public void SingleUploadAnswersTheNewIdOrNothing()
+        public void SingleUploadAnswersTheNewIdOrTheRefusal()
         {
             using (Site site = new Site())
             {
                 string name = site.Register();
                 var answer = site.Upload("/File/SingleFileUploader.gspx", "SaveData", null, ("File", "a.pdf", new byte[] { 37, 80 }));
                 Assert.Equal(Site.UserId(name), Convert.ToUInt64(Site.Scalar("select userid from userfiles where id=@id", ("id", answer.Value))));
-                Assert.Equal((200, (object)""), site.Upload("/File/SingleFileUploader.gspx", "SaveData", null, ("File", "a.exe", new byte[] { 1 })));
+                Assert.Equal((500, (object)"文件a.exe为禁止上传类型！"), site.Upload("/File/SingleFileUploader.gspx", "SaveData", null, ("File", "a.exe", new byte[] { 1 })));
             }
         }
 
@@ -115,6 +115,7 @@ namespace MisaLio.Tests
         public void PictureSelectorListsPicturesWithTheirUrlsForMembersOnly()
         {
             using (Site site = new Site())
+            using (Site other = new Site())
             {
                 Assert.Contains("只有登录用户才能选择图片！", site.Get("/File/PictureSelector.gspx").Content.ReadAsStringAsync().Result);
                 string name = site.Register();
@@ -125,6 +126,9 @@ namespace MisaLio.Tests
                 Assert.Contains("<td class=\"url\">/data/" + Site.UserId(name) + file + "</td>", page);
                 Assert.Contains("<td class=\"src\">/data/" + Site.UserId(name) + small + "</td>", page);
                 Assert.DoesNotContain(ids[1], page);
+                other.Register();
+                other.Ok("/File/PictureSelector.gspx", "DeleteFile", ("fileId", ids[0]));
+                Assert.Contains(ids[0], site.Page("/File/PictureSelector.gspx"));
                 site.Ok("/File/PictureSelector.gspx", "DeleteFile", ("fileId", ids[0]));
                 Assert.DoesNotContain(ids[0], site.Page("/File/PictureSelector.gspx"));
             }

@@ -163,8 +163,10 @@ namespace MisaLio.Tests
                 Assert.Contains(company, page);
                 Assert.Contains("系统提供的URL已被修改，操作非法!", site.Get(new Uri(link).PathAndQuery + "0").Content.ReadAsStringAsync().Result);
 
+                Assert.Equal((500, (object)"系统提供的URL已被修改，操作非法!"), site.Call("/Product/NewPassword.gspx", "ModifyPassword", ("data", Site.Data(("verifycode", site.VerificationCode()),
+                    ("applyid", applyId), ("productid", 1), ("companyname", company), ("password", "new1")))));
                 site.Ok("/Product/NewPassword.gspx", "ModifyPassword", ("data", Site.Data(("verifycode", site.VerificationCode()),
-                    ("applyid", applyId), ("productid", 1), ("companyname", company), ("password", "new1"))));
+                    ("applyid", applyId), ("sign", Regex.Match(link, "Sign=(\\w+)").Groups[1].Value), ("productid", 1), ("companyname", company), ("password", "new1"))));
                 Assert.Equal(0L, Convert.ToInt64(Site.Scalar("select count(*) from forgetpassword where applyid=@id", ("id", applyId))));
                 site.Ok("/Product/LoginPanel.gspx", "GetProductLoginUrl", ("data", Site.Data(("verifycode", site.VerificationCode()),
                     ("productid", 1), ("companyname", company), ("username", "boss"), ("password", "new1"))));

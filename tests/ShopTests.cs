@@ -47,14 +47,18 @@ namespace MisaLio.Tests
             return orderId;
         }
 
+        /// <summary>The merchant key of the site's settings.</summary>
+        static readonly string SiteKey = System.Xml.Linq.XDocument.Load(FileTests.WebRoot + "/web.config").Descendants("add")
+            .Single(setting => (string)setting.Attribute("key") == "Bill99Key").Attribute("value").Value;
+
         /// <summary>The gateway's notice for an order, signed as the gateway signs it.</summary>
-        static string Notice(string orderId, string amount, string payResult = "10", string key = Bill99Utils.key)
+        static string Notice(string orderId, string amount, string payResult = "10", string key = null)
         {
             var fields = new[] { ("merchantAcctId", "m"), ("version", "v2.0"), ("language", "1"), ("signType", "1"), ("payType", "00"), ("bankId", "CBK"),
                 ("orderId", orderId), ("orderTime", "20260101010101"), ("orderAmount", amount), ("dealId", "1"), ("bankDealId", "2"), ("dealTime", "20260101010101"),
                 ("payAmount", amount), ("fee", "2"), ("ext1", ""), ("ext2", ""), ("payResult", payResult), ("errCode", payResult == "10" ? "" : "30001") };
             string source = fields.Aggregate("", (s, f) => Bill99Utils.appendParam(s, f.Item1, f.Item2));
-            string sign = Bill99Utils.GetMD5(Bill99Utils.appendParam(source, "key", key), "utf-8");
+            string sign = Bill99Utils.GetMD5(Bill99Utils.appendParam(source, "key", key ?? SiteKey), "utf-8");
             return "/Shop/Bill99Receive.gspx?" + string.Join("&", fields.Select(f => f.Item1 + "=" + f.Item2)) + "&signMsg=" + sign;
         }
 

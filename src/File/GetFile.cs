@@ -27,6 +27,7 @@ namespace MisaLio.File
 			{
 				dbHelper.AddParameter("@fileid", fileId);
 				IHashObject file = dbHelper.SelectSingleRow("select * from userfiles where id=@fileid");
+				AppUtils.AssertNotNull(file, "找不到文件！");
 
 				string filePhyPath;
 				string fileName = file["filename"].ToString();

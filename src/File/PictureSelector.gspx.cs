@@ -36,7 +36,9 @@ namespace MisaLio.File
         {
             using (var dbHelper = AppUtils.CreateDbHelper())
             {
-                dbHelper.Delete("userfiles", "id", fileId);
+                dbHelper.AddParameter("@id", fileId);
+                dbHelper.AddParameter("@userid", AppUtils.LoginUserId);
+                dbHelper.ExecuteNonQuerySQL("delete from userfiles where id=@id and userid=@userid");
             }
         }
     }

@@ -27,7 +27,7 @@ namespace MisaLio.File
                 catch
                 {
                     dbHelper.RollbackTransaction();
-                    return "";
+                    throw;
                 }
             }
         }

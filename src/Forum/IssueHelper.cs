@@ -39,7 +39,7 @@ namespace MisaLio.Forum
 
             //删除贴子
             IHashObject issue = ForumHelper.QueryIssueInfo(dbHelper, issueId);
-            if (issue == null) throw new Exception("找不到帖子！");
+            if (issue == null || Convert.ToBoolean(issue["isdeleted"])) throw new Exception("找不到帖子！");
             CheckIssuePermit(issue, IssueOperation.delete);
 
             IHashObject postIssue = ForumHelper.QueryPostIssueInfoFromIssue(dbHelper, issueId);
@@ -96,6 +96,7 @@ namespace MisaLio.Forum
             //更新issue
             DateTime now = DateTime.Now;
             IHashObject issueInfo = ForumHelper.QueryIssueInfo(dbHelper, issueId);
+            if (issueInfo == null) throw new Exception("找不到帖子！");
             CheckIssuePermit(issueInfo, IssueOperation.edit);
 
             IHashObject hash = new HashObject();

@@ -121,7 +121,7 @@ namespace MisaLio.Forum
         private void DoServerRowRendering(object sender, RowRenderingEventArgs e)
         {
             IDictionary<string, object> r = e.RowData;
-            r["haveuserphoto"] = (r["photo"] as string) != "";
+            r["haveuserphoto"] = !string.IsNullOrEmpty(r["photo"] as string);
             if (_floor == 0) r["floor"] = "楼主";
             else r["floor"] = string.Format("第{0}楼", _floor);
 

@@ -11,7 +11,7 @@ namespace MisaLio.Other
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
                 Context["list"] = OtherHelper.QueryRecentCustomers(dbHelper,9);
-                Context["list2"] = dbHelper.Select("select * from customer where isdeleted=0 limit 9,9");
+                Context["list2"] = dbHelper.Select("select * from customer where isdeleted=0 order by adddatetime desc, id desc limit 9,9");
             }
         }
     }

@@ -20,7 +20,8 @@ namespace MisaLio.Other
             Context["pics"] = ConfigurationManager.AppSettings["MainPageAdPics"];
             Context["links"] = ConfigurationManager.AppSettings["MainPageAdLinks"];
             Context["list1"] = new CustomerfbDataSource();
-            Context["list2"] = OtherHelper.QueryRecentCompanyNews(AppUtils.CreateDbHelper(), 2, 6);
+            using (DbHelper dbHelper = AppUtils.CreateDbHelper())
+                Context["list2"] = OtherHelper.QueryRecentCompanyNews(dbHelper, 2, 6);
             Context["list3"] = new CustomerawardDataSource().DoQuery(5);
         }
 

@@ -20,7 +20,7 @@ namespace MisaLio.Other
         {
 
                 pagerParams.SelectClause = string.Format(
-                    @"select *  from customerfeedbacks   order by addtime desc");
+                    @"select *  from customerfeedbacks where isdeleted=0  order by addtime desc");
 
 
         }

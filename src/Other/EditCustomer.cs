@@ -53,6 +53,7 @@ namespace MisaLio.Other
     {
         public static void DeleteCustomer(DbHelper dbHelper, UInt64 id)
         {
+            AppUtils.CheckIsManagerEditor();
             IHashObject data = new HashObject();
             data.Add("id", id);
             data.Add("isdeleted", true);
@@ -60,6 +61,7 @@ namespace MisaLio.Other
         }
         public static IDictionary<string, object> AddCustomer(DbHelper dbHelper, IDictionary<string, object> data)
         {
+            AppUtils.CheckIsManagerEditor();
             data.Add("id", DbHelper.NewCuid());
             data.Add("adddatetime", DateTime.Now);
             dbHelper.Insert("customer", data);
@@ -68,6 +70,7 @@ namespace MisaLio.Other
 
         public static IDictionary<string, object> EditCustomer(DbHelper dbHelper, IDictionary<string, object> data)
         {
+            AppUtils.CheckIsManagerEditor();
             data.Remove("tradetype");
             dbHelper.Update("customer", "id", data);
             return data;

@@ -20,8 +20,8 @@ namespace MisaLio.Other
 
         public static IHashObjectList QueryRecentCustomers(DbHelper dbHelper, int limit)
         {
-            // There is no ORDER BY, so which rows the limit keeps is left to the database.
-            return dbHelper.Select("select a.*,b.name tradetype from customer a left join tradetype b on a.tradetypeid=b.id where a.isdeleted=0 limit " + limit);
+            // Newest first, so a panel's later page (offset) goes on where this one stops.
+            return dbHelper.Select("select a.*,b.name tradetype from customer a left join tradetype b on a.tradetypeid=b.id where a.isdeleted=0 order by a.adddatetime desc, a.id desc limit " + limit);
         }
 
         public static IHashObjectList QueryRecentInfoNews(DbHelper dbHelper, int limit)
@@ -33,7 +33,7 @@ namespace MisaLio.Other
         public static IHashObjectList QueryRecentCustomerAppraisement(DbHelper dbHelper, int limit)
         {
             // Same SQL as QueryRecentCustomerFeedbacks.
-            return dbHelper.Select("select * from customerfeedbacks  order by addtime desc limit " + limit);
+            return dbHelper.Select("select * from customerfeedbacks where isdeleted=0 order by addtime desc limit " + limit);
         }
 
         public static IHashObjectList QueryRecentCompanyNews(DbHelper dbHelper, int type, int limit)
@@ -43,7 +43,7 @@ namespace MisaLio.Other
 
         public static IHashObjectList QueryRecentCustomerFeedbacks(DbHelper dbHelper, int limit)
         {
-            return dbHelper.Select("select * from customerfeedbacks  order by addtime desc limit " + limit);
+            return dbHelper.Select("select * from customerfeedbacks where isdeleted=0 order by addtime desc limit " + limit);
         }
 
         public static IHashObjectList QueryRecentPeriodical(DbHelper dbHelper, int limit)

@@ -28,7 +28,7 @@ namespace MisaLio.Other
                 foreach (IHashObject info in list)
                 {
                     string linkPicUrl = (string)info["picurl"];
-                    if (!linkPicUrl.StartsWith("http://"))
+                    if (!linkPicUrl.StartsWith("http://") && !linkPicUrl.StartsWith("https://"))
                         linkPicUrl = AppUtils.ConvertToAbsoluteUrl("~/" + linkPicUrl);
 
                     sb.AppendLine(string.Format("<a href='{0}' target='_blank'><img src='{1}' style='padding:2px;margin-right:5px;' alt='{2}'/></a>",

@@ -14,6 +14,7 @@ namespace MisaLio.Other
                 string Id = Request["Id"].ToString();
                 
                 IHashObject upgrade = new UpgradeSchemeDetailsHelper(dbHelper).QueryUpgrade(Id);
+                AppUtils.AssertNotNull(upgrade, "找不到记录！");
                 ulong productid = System.Convert.ToUInt64(Request["productid"]);
                 switch (productid)
                 {

@@ -59,7 +59,7 @@ namespace MisaLio.Other
                 const string height = "490";
                 string title = "视频演示";
                 //path	视频源文件
-                string path = videoFolder + filePath + '/' + fileName;	//视频播放地址
+                string path = videoFolder + filePath + '/' + System.Web.HttpUtility.HtmlEncode(fileName);	//视频播放地址
                 //config	播放器配置选项
                 string config = "1:自动播放|0:连续播放|100:默认音量|2:控制栏位置|2:控制栏显示|0x000033:主体颜色|60:主体透明度|0x66ff00:光晕颜色|0xffffff:图标颜色|0xffffff:文字颜色|:logo文字|:logo地址|:结束swf地址";
                 string content = "<div id='flashcontent'></div>";

@@ -29,13 +29,17 @@ namespace MisaLio.Other
             dt.Columns.Add(dc); 
             dc = new DataColumn("typename");
             dt.Columns.Add(dc); 
-            // Only product ids 0 and 5 produce rows, and only id 0 fills typename. Any other id
+            // Only product ids 0 to 5 produce rows, and only id 0 fills typename. Any other id
             // returns the three-column table with no rows.
             switch (this.queryParams.productid)
             {
                 case 0:
                     SetG3EshopVideoList(dt,true);
                     break;
+                case 1:
+                case 2:
+                case 3:
+                case 4:
                 case 5:
                     SetG3EshopVideoList(dt, false);
                     break;

@@ -9,7 +9,7 @@ namespace MisaLio.Product
         {
             base.Initialize();
 
-            Context["pagePath"] = AppUtils.CreatePathObject(new string[] { "false", "" },
+            Context["pagePath"] = AppUtils.CreatePathObject(new string[] { "首页", "" },
                 new string[] { Context.ConvertUrl("~/Main.gspx") },
                 new string[0]);
         }

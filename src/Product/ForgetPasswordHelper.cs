@@ -13,7 +13,7 @@ namespace MisaLio.Product
 {
     public class ForgetPasswordHelper
     {
-        private const string Key = "YOUR_SIGN_KEY";
+        private static readonly string Key = ConfigurationManager.AppSettings["ForgetPasswordSignKey"];
 
         DbHelper dbHelper;
 

@@ -32,7 +32,7 @@ namespace MisaLio.Product
         {
             // The verify code is checked before any field is read or the database is opened.
             AppUtils.CheckVerifyCode(data);   
-            // The apply id is read again from the posted form, not from the link.
+            // The apply id is read again from the posted form, and checked with the link's sign.
             UInt64 applyId = AppUtils.FetchValue<UInt64>(data, "applyid");
             UInt64 productId = AppUtils.FetchValue<UInt64>(data, "productid");
             string companyName = AppUtils.FetchValue<String>(data, "companyname");
@@ -41,6 +41,8 @@ namespace MisaLio.Product
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
                 ForgetPasswordHelper helper = new ForgetPasswordHelper(dbHelper);
+                IHashObject apply = helper.CheckUrl(applyId, AppUtils.FetchValue<String>(data, "sign"));
+                AppUtils.CheckError(productId != Convert.ToUInt64(apply["productid"]) || companyName != (string)apply["companyname"], "系统提供的URL已被修改，操作非法!");
                 helper.ModifyAdminPassword(applyId, productId, companyName, password);
 
 

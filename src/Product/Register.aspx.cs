@@ -96,6 +96,7 @@ namespace MisaLio.Product
             return regInfo;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         static private void AddRegistedNum(HashObject data)
         {
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())

@@ -77,7 +77,7 @@ namespace MisaLio.Shop
             string errCode = "";
 
             //生成加密签名串
-            string key = "YOUR_BILL99_KEY";
+            string key = Bill99Utils.key;
 
             string src = "";
             src = Bill99Utils.appendParam(src, "merchantAcctId", merchantAcctId);

@@ -9,7 +9,7 @@ namespace MisaLio.Shop
 {
     public class Bill99Utils
     {
-        public const string key = "YOUR_BILL99_KEY";
+        public static readonly string key = ConfigurationManager.AppSettings["Bill99Key"];
         public static IHashObject BuildBill99SendInfo(
             string orderId,
             DateTime orderTime,

@@ -22,6 +22,7 @@ namespace MisaLio.Shop
 
             IHashObject productInfo = AppUtils.LoadProduct(productId);
             IHashObject companyInfo = productHelper.GetCompanyInfo(companyName);
+            AppUtils.AssertNotNull(companyInfo, "公司名错误，请确认您输入的是正确的公司名！");
             IHashObjectList companyUserInfos = productHelper.GetCompanyUsers(companyName);
 
             bool needInputRecommender = false;

@@ -18,6 +18,7 @@ namespace MisaLio.Shop
         public IHashObject PrepareBill99SendInfo()
         {
             var order = GetCreatedOrder();
+            AppUtils.AssertNotNull(order, "没有找到指定的订单，订单已经过期！请重新进行购买流程！");
             return ShopUtils.PrepareBill99SendInfo(order);
         }
 
@@ -25,6 +26,7 @@ namespace MisaLio.Shop
         public void UpdateOrderPaymentType(int paymentType)
         {
             var order = this.GetCreatedOrder();
+            AppUtils.AssertNotNull(order, "没有找到指定的订单，订单已经过期！请重新进行购买流程！");
             using (var dbHelper = AppUtils.CreateDbHelper())
             {
                 dbHelper.AddParameter("@orderid", order["id"]);

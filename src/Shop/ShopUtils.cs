@@ -88,6 +88,7 @@ namespace MisaLio.Shop
       return Bill99Utils.ParseBill99ReceiveInfo(Request, Bill99ReceiveHandler);
     }
     
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     public static void Bill99ReceiveHandler(string orderId, string orderAmount, string payAmount)
     {
       IHashObject order = ReadOrder(DbHelper.ParseCuid(orderId));
@@ -325,6 +326,7 @@ namespace MisaLio.Shop
       {
         dbHelper.AddParameter("orderid", orderId);
         IHashObject order = dbHelper.SelectSingleRow("select * from orders where id=@orderid");
+        if (order == null) return null;
         dbHelper.AddParameter("orderid", orderId);
         order["items"] = dbHelper.Select(
           @"select i.*,g.name as goodsname,g.goodstype,g.productid from orderitems i 

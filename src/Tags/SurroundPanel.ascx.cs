@@ -241,9 +241,11 @@ namespace MisaLio.Tags
             writer.WriteStyleAttribute(string.Format("float:left;background-image:url(\"{0}\");width:{1}px;height:{2}px", AppUtils.ConvertToAbsoluteUrl(MiddleBottomImage), Width - tempImage.Width * 2, tempImage.Height));
             writer.WriteEndTag();
             writer.WriteBeginDiv();
+            tempImage.Dispose();
             tempName = System.Web.HttpContext.Current.Request.MapPath(RightBottomImage);
             tempImage = System.Drawing.Image.FromFile(tempName);
             writer.WriteStyleAttribute(string.Format("float:left;background-repeat:no-repeat;background-image:url(\"{0}\");width:{1}px;height:{2}px", AppUtils.ConvertToAbsoluteUrl(RightBottomImage), tempImage.Width, tempImage.Height));
+            tempImage.Dispose();
             writer.WriteEndTag();
             writer.WriteBeginDiv();
             writer.WriteStyleAttribute("clear: both;");
@@ -262,9 +264,11 @@ namespace MisaLio.Tags
             string tempName1 = System.Web.HttpContext.Current.Request.MapPath(MiddleHeaderImage);
             System.Drawing.Image tempImage1 = System.Drawing.Image.FromFile(tempName1);
             int tempHight = tempImage1.Height;
+            tempImage1.Dispose();
             tempName1 = System.Web.HttpContext.Current.Request.MapPath(MiddleBottomImage);
             tempImage1 = System.Drawing.Image.FromFile(tempName1);
             tempHight += tempImage1.Height;
+            tempImage1.Dispose();
             // The body height is the panel Height minus the heights of the middle header strip and
             // the middle bottom strip. For example, Height 200 with a 30px header strip and an 8px
             // bottom strip gives 162px.
@@ -356,9 +360,11 @@ namespace MisaLio.Tags
             writer.WriteEndTag();
             writer.WriteEndTag();
             writer.WriteBeginDiv();
+            tempImage.Dispose();
             tempName = System.Web.HttpContext.Current.Request.MapPath(RightHeaderImage);
             tempImage = System.Drawing.Image.FromFile(tempName);
             writer.WriteStyleAttribute(string.Format("float:left;background-image:url(\"{0}\");background-repeat:no-repeat;width:{1}px;height:{2}px", AppUtils.ConvertToAbsoluteUrl(RightHeaderImage), tempImage.Width, tempImage.Height));
+            tempImage.Dispose();
             writer.WriteEndTag();
             writer.WriteBeginDiv();
             writer.WriteStyleAttribute("clear: both;");
