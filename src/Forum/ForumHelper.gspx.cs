@@ -12,7 +12,7 @@ namespace MisaLio.Forum
 		{
 			get 
             {
-                return AppUtils.GetConfig("forumname", "网上商务论坛");
+                return AppUtils.GetConfig(AppUtils.SystemConfig.forumName, "网上商务论坛");
             }
 		}
 

@@ -51,20 +51,20 @@ namespace MisaLio.Forum
             //更新积分累计! 主题需要减掉两个积分，回复只需要减掉一个积分
             if (postIssueId == issueId)
             {
-                dbHelper.AddParameter("@decscore", AppUtils.GetIntConfig("issuescore", 2));
+                dbHelper.AddParameter("@decscore", AppUtils.GetIntConfig(AppUtils.SystemConfig.issueScore, 2));
                 dbHelper.ExecuteNonQuerySQL("update user set issuecount=issuecount-1,score=score-@decscore where id=@userid");
                 dbHelper.AddParameter("@postissueid", postIssueId);
                 IHashObjectList list = dbHelper.Select("select userid from issue where replyissueid=@postissueid and isdeleted=0");
                 foreach (IHashObject row in list)
                 {
-                    dbHelper.AddParameter("@decscore", AppUtils.GetIntConfig("replyscore", 1));
+                    dbHelper.AddParameter("@decscore", AppUtils.GetIntConfig(AppUtils.SystemConfig.replyScore, 1));
                     dbHelper.AddParameter("@userid", row["userid"]);
                     dbHelper.ExecuteNonQuerySQL("update user set issuecount=issuecount-1,score=score-@decscore where id=@userid");
                 }
             }
             else
             {
-                dbHelper.AddParameter("@decscore", AppUtils.GetIntConfig("replyscore", 1));
+                dbHelper.AddParameter("@decscore", AppUtils.GetIntConfig(AppUtils.SystemConfig.replyScore, 1));
                 dbHelper.ExecuteNonQuerySQL("update user set issuecount=issuecount-1,score=score-@decscore where id=@userid");
 
                 dbHelper.AddParameter("@postIssueId", postIssueId);
@@ -158,7 +158,7 @@ namespace MisaLio.Forum
 
             //更新积分累计
             dbHelper.AddParameter("@id", AppUtils.LoginUserId);
-            dbHelper.AddParameter("@addscore", AppUtils.GetIntConfig("replyscore", 1));
+            dbHelper.AddParameter("@addscore", AppUtils.GetIntConfig(AppUtils.SystemConfig.replyScore, 1));
             dbHelper.ExecuteNonQuerySQL("update user set issuecount=issuecount+1,score=score+@addscore where id=@id");
         }
 
@@ -187,7 +187,7 @@ namespace MisaLio.Forum
                 values ( @id, @boardid, @title, @content, @userid, @adddatetime, @userip, @attachmentidlist)");
 
             //更新积分累计
-            dbHelper.AddParameter("@addscore", AppUtils.GetIntConfig("issuescore", 2));
+            dbHelper.AddParameter("@addscore", AppUtils.GetIntConfig(AppUtils.SystemConfig.issueScore, 2));
             dbHelper.AddParameter("@id", AppUtils.LoginUserId);
             dbHelper.ExecuteNonQuerySQL("update user set issuecount=issuecount+1,score=score+@addscore where id=@id");
            

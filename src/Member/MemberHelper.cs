@@ -111,7 +111,7 @@ namespace MisaLio.Member
 
             if (addScore)
             {
-                dbHelper.AddParameter("@addscore", AppUtils.GetIntConfig("perloginscore", 1));
+                dbHelper.AddParameter("@addscore", AppUtils.GetIntConfig(AppUtils.SystemConfig.perLoginScore, 1));
 
                 ipSetter += ", score = score + @addscore";
             }
@@ -301,7 +301,7 @@ namespace MisaLio.Member
             dbHelper.AddParameter("@password", MD5(password));
             dbHelper.AddParameter("@registerdatetime", DateTime.Now);
             dbHelper.AddParameter("@latestlogindatetime", DateTime.Now);
-            dbHelper.AddParameter("@score", AppUtils.GetIntConfig("registerscore", 10));
+            dbHelper.AddParameter("@score", AppUtils.GetIntConfig(AppUtils.SystemConfig.registerScore, 10));
             dbHelper.AddParameter("@email", email);
             dbHelper.AddParameter("@phone", tel);
             dbHelper.ExecuteNonQuerySQL("insert into user (id, name, password, registerdatetime, latestlogindatetime,score,email,phone) \r\n                values (@id, @username, @password, @registerdatetime, @latestlogindatetime,@score,@email,@phone)");
