@@ -412,7 +412,7 @@ namespace MisaLio
       }
     }
 
-    public static string Get51laSrcipt(bool pageNeed51la)
+    public static string Get51laScript(bool pageNeed51la)
     {
       if (!pageNeed51la)
         return string.Empty;
@@ -449,7 +449,7 @@ namespace MisaLio
     
     public static T FetchValue<T>(IDictionary<string, object> data, string key)
     {
-      return FetchValue<T>(data, key, (object)null);
+      return FetchValue<T>(data, key, null);
     }
 
     public static T FetchValue<T>(IDictionary<string, object> data, string key, object defaultValue)

@@ -33,11 +33,11 @@ namespace MisaLio.File
 
         public class FileListDataSource : SqlPagerDataSource<FileManagerSqlParams>, ISqlPagerDataAfterSelect
         {
-            public FileListDataSource(FileManagerSqlParams querayParams)
+            public FileListDataSource(FileManagerSqlParams queryParams)
                 : base(AppUtils.ConnectionString)
             {
 
-                queryParams = querayParams;
+                this.queryParams = queryParams;
             }
 
             protected override void DoPrepare(DbHelper dbHelper, SqlPagerParams pagerParams)
@@ -48,7 +48,7 @@ namespace MisaLio.File
                 if (!string.IsNullOrEmpty(queryParams.selectType))
                 {
                     int selectIndex = -1;
-                    for (int i = 0; i < 6; i++)
+                    for (int i = 0; i < FilesUploaderHelper.FileTypeNames.Length; i++)
                     {
                         if (queryParams.selectType == FilesUploaderHelper.FileTypeNames[i])
                         {

@@ -162,7 +162,7 @@ namespace MisaLio.File
                         height = 64;
                         width = height * image.Width / image.Height;
                     }
-                    System.Drawing.Image thumbnail = image.GetThumbnailImage(width, height, null, new IntPtr(0));
+                    System.Drawing.Image thumbnail = image.GetThumbnailImage(width, height, null, IntPtr.Zero);
                     using (thumbnail)
                     {
                         thumbnail.Save(basePath + "/" + fileInfo.saveThumbFileName);

@@ -23,7 +23,7 @@ namespace MisaLio.Forum
         /// <returns>返回记录数</returns>
         public IHashObjectList QueryIssueList(ulong classifiedid, int count)
         {
-            dbHelper.AddParameter("@classifiedid", (object)classifiedid);
+            dbHelper.AddParameter("@classifiedid", classifiedid);
             string sql =  @"select a.id,a.viewnum,a.replynum,a.istop,a.isbest,a.title,a.adddatetime,
                          a.latestRepliedDatetime,b.name username,c.name latestrepliedusername, 
                          ifnull(latestRepliedDatetime, adddatetime) orderdatetime 

@@ -15,7 +15,7 @@ namespace MisaLio.Forum
             base.Initialize();
 
             Context["ForumName"] = ForumHelper.ForumName;
-            Context["x51laScript"] = AppUtils.Get51laSrcipt(true);
+            Context["x51laScript"] = AppUtils.Get51laScript(true);
 
 
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())

@@ -26,7 +26,7 @@ namespace MisaLio.Forum
                 Context["boardInfo"] = hash;
                 Member.MemberHelper.CheckLoginInfo();
 
-                BoarddDataSourceQueryParams queryParams = new BoarddDataSourceQueryParams();
+                BoardDataSourceQueryParams queryParams = new BoardDataSourceQueryParams();
                 queryParams.boardId = boardId;
                 queryParams.title = Request["SearchTitle"];
                 queryParams.author = Request["SearchAuthor"];
@@ -48,7 +48,7 @@ namespace MisaLio.Forum
         }
     }
 
-    public class BoarddDataSourceQueryParams
+    public class BoardDataSourceQueryParams
     {
         public ulong boardId = 0;
         public string title = null;
@@ -56,9 +56,9 @@ namespace MisaLio.Forum
         public string content = null;
     }
 
-    public class BoardDataSource : SqlPagerDataSource<BoarddDataSourceQueryParams>
+    public class BoardDataSource : SqlPagerDataSource<BoardDataSourceQueryParams>
     {
-        public BoardDataSource(BoarddDataSourceQueryParams queryParams)
+        public BoardDataSource(BoardDataSourceQueryParams queryParams)
             : base(AppUtils.ConnectionString)
         {
             this.queryParams = queryParams;

@@ -68,19 +68,19 @@ namespace MisaLio.Forum
 
                 Context["list"] = new ThreadDataSource(queryParams);
 
-                ShowThreadHelper handler = new ShowThreadHelper(dbHelper);
-                IHashObject viewSource = handler.DoQuery(queryParams.threadIssueId, this.canWriteBBS);
+                ShowThreadHelper helper = new ShowThreadHelper(dbHelper);
+                IHashObject viewSource = helper.DoQuery(queryParams.threadIssueId, this.canWriteBBS);
                 Context["viewSource"] = viewSource;
 
                 Context["maintitle"] = viewSource["maintitle"];
                 Context["ismine"] = viewSource["ismine"];
                 Context["id"] = viewSource["id"];
 
-                int count = handler.QueryCount(queryParams.threadIssueId);
+                int count = helper.QueryCount(queryParams.threadIssueId);
                 Context["count"] = count;
 
 
-                Context["lineVisible"] = count > 0 ? true : false;
+                Context["lineVisible"] = count > 0;
 
                 if (Context.IsFullRequest)
                 {

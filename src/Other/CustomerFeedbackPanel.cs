@@ -26,12 +26,12 @@ namespace MisaLio.Other
 
         private void DoServerRowRendering(object sender, RowRenderingEventArgs e)
         {
-            int MIN_TITLE_LENGTH = 14;
+            int MAX_TITLE_LENGTH = 14;
             IDictionary<string, object> row = (IDictionary<string, object>)e.RowData;
             string title = row["title"] as string;
-            if (!string.IsNullOrEmpty(title) && title.Length > MIN_TITLE_LENGTH)
+            if (!string.IsNullOrEmpty(title) && title.Length > MAX_TITLE_LENGTH)
             {
-                row["title"] = title.Substring(0, MIN_TITLE_LENGTH - 3) + "...";
+                row["title"] = title.Substring(0, MAX_TITLE_LENGTH - 3) + "...";
             }
             row["hint"] = title;
 

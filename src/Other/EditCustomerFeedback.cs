@@ -19,11 +19,11 @@ namespace MisaLio.Other
             Context["isManager"] = AppUtils.LoginUserIsManager;
 
             string mode = RequestParams["Mode"];
-            using (DbHelper DbHelper = AppUtils.CreateDbHelper())
+            using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
 
-                Context["customers"] = OtherHelper.QueryCustomers(DbHelper);
-                Context["tradeType"] = TradeTypeHelper.QueryTradeTypes(DbHelper);
+                Context["customers"] = OtherHelper.QueryCustomers(dbHelper);
+                Context["tradeType"] = TradeTypeHelper.QueryTradeTypes(dbHelper);
                 if (mode == "Edit")
                 {
                     ulong id = DbHelper.ParseCuid(RequestParams["Id"]);
@@ -32,7 +32,7 @@ namespace MisaLio.Other
                         throw new Exception("找不到记录！");
                     }
 
-                    IHashObject customerfeedback = CustomerFeedbackHelper.QueryCustomerFeedback(DbHelper, id);
+                    IHashObject customerfeedback = CustomerFeedbackHelper.QueryCustomerFeedback(dbHelper, id);
 
                     Context["customerFeedback"] = customerfeedback;
                     
@@ -49,9 +49,9 @@ namespace MisaLio.Other
         [WebMethod]
         public IDictionary<string, object> NewCustomerFeedback(IDictionary<string, object> data)
         {
-            using (DbHelper DbHelper = AppUtils.CreateDbHelper())
+            using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
-                return new CustomerFeedbackHelper().NewCustomerFeedback(DbHelper, data);
+                return new CustomerFeedbackHelper().NewCustomerFeedback(dbHelper, data);
             }
 
         }
@@ -62,9 +62,9 @@ namespace MisaLio.Other
         public IDictionary<string, object> ModifyCustomerFeedback(ulong id, IDictionary<string, object> data)
         {
 
-            using (DbHelper DbHelper = AppUtils.CreateDbHelper())
+            using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
-                return new CustomerFeedbackHelper().EditCustomerFeedback(DbHelper, id, data);
+                return new CustomerFeedbackHelper().EditCustomerFeedback(dbHelper, id, data);
             }
         }
 

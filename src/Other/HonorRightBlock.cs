@@ -17,18 +17,18 @@ namespace MisaLio.Other
         private IHashObjectList QueryAboutCalmebexList()
         {
             IHashObjectList list = new HashObjectList();
-            list.Add(CreateUpdateLog("关于恒远", "~/Other/AboutCalmebex.gspx"));
-            list.Add(CreateUpdateLog("成长足迹", "~/Other/AboutContent.gspx"));
-            list.Add(CreateUpdateLog("恒远企业文化", "http://www.vendor.example/SubSystem/culture/index.html"));
+            list.Add(CreateLinkItem("关于恒远", "~/Other/AboutCalmebex.gspx"));
+            list.Add(CreateLinkItem("成长足迹", "~/Other/AboutContent.gspx"));
+            list.Add(CreateLinkItem("恒远企业文化", "http://www.vendor.example/SubSystem/culture/index.html"));
             return list;
         }
 
-        private IHashObject CreateUpdateLog(string info, string url)
+        private IHashObject CreateLinkItem(string info, string url)
         {
-            IHashObject ihash = new HashObject();
-            ihash["title"] = info;
-            ihash["url"] = url;
-            return ihash;
+            IHashObject item = new HashObject();
+            item["title"] = info;
+            item["url"] = url;
+            return item;
         }
 
 

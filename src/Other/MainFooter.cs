@@ -18,13 +18,13 @@ namespace MisaLio.Other
             {
                 Boolean isexcept = Convert.ToBoolean(this.Request["x51"]);
                 Context["TargetType"] = "_blank";
-                Context["x51laScript"] = AppUtils.Get51laSrcipt(isexcept);
+                Context["x51laScript"] = AppUtils.Get51laScript(isexcept);
             }
             else
             {
                 Boolean isexcept = Convert.ToBoolean(Context.RunParams);
                 Context["TargetType"] = "_self";
-                Context["x51laScript"] = AppUtils.Get51laSrcipt(isexcept);
+                Context["x51laScript"] = AppUtils.Get51laScript(isexcept);
             }
 
             Context["googleScript"] = GetGoogleScript();

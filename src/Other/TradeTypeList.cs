@@ -14,10 +14,10 @@ namespace MisaLio.Other
             // 执行基类的方法
             base.Initialize();
 
-            using (DbHelper DbHelper = AppUtils.CreateDbHelper())
+            using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
 
-                Context["list"] = TradeTypeHelper.QueryTradeTypes(DbHelper);
+                Context["list"] = TradeTypeHelper.QueryTradeTypes(dbHelper);
                 Context["isManager"] = AppUtils.LoginUserIsManager;
             }
             
@@ -27,9 +27,9 @@ namespace MisaLio.Other
         [WebMethod]
         public void DeleteTradeType(ulong id)
         {
-            using (DbHelper DbHelper = AppUtils.CreateDbHelper())
+            using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
-                TradeTypeHelper.DeleteTradeType(DbHelper, id);
+                TradeTypeHelper.DeleteTradeType(dbHelper, id);
             }
         }
     }

@@ -50,7 +50,7 @@ namespace MisaLio.Other
 
         void SetG3EshopVideoList(DataTable dt, bool bShowTypeName)
         {
-            string[] tits = {"1.注册网上管家婆","2.期初建账","3.录入业务单据","4.查账","5.注册网店"
+            string[] titles = {"1.注册网上管家婆","2.期初建账","3.录入业务单据","4.查账","5.注册网店"
                                ,"6.下载网店商品信息","7.网店销售处理","8.网店销售查询","9.网店发货（拣货）",
                             "10.网店发货（发货）","11.网店收款处理","12.网店业务统计"};
 
@@ -58,12 +58,12 @@ namespace MisaLio.Other
                               "6.flv", "7.flv", "8.flv", "9.flv","10.flv",
                               "11.flv","12.flv"};
 
-            // tits and urls are paired by index, so both arrays must keep the same length and
+            // titles and urls are paired by index, so both arrays must keep the same length and
             // order.
-            for (int i = 0; i < tits.Length; i++)
+            for (int i = 0; i < titles.Length; i++)
             {
                 DataRow dr = dt.NewRow();
-                dr["title"] = tits[i];
+                dr["title"] = titles[i];
                 // Every link carries productid=5, whichever id was queried. The separators are
                 // written as &amp; entities.
                 dr["url"] = "~/Other/VideoDetails.gspx?productid=5&amp;file=" + urls[i] + "&amp;title=" + dr["title"].ToString();

@@ -15,7 +15,7 @@ namespace MisaLio.Shop
             DateTime orderTime,
             decimal orderAmount,
             string payerName,
-            int prodcutNum)
+            int productNum)
         {
             IHashObject data = 
                 new HashObject();
@@ -38,7 +38,7 @@ namespace MisaLio.Shop
             data["orderTime"] = orderTime.ToString("yyyyMMddHHmmss");// 订单提交时间，格式：yyyyMMddHHmmss，如：20071117020101
             // 商品名称
             data["productName"] = "管家婆SaaS";
-            data["productNum"] = prodcutNum.ToString();
+            data["productNum"] = productNum.ToString();
             data["productId"] = "";
             data["productDesc"] = "管家婆SaaS";
             data["ext1"] = "";

@@ -27,8 +27,8 @@ namespace MisaLio.Shop
             }
             ProductHelper ph = ProductHelper.GetHelper(productId, AppUtils.ConnectionString);
 
-            IHashObject ihash = ph.GetCompanyInfo(companyName);
-            if (ihash == null) throw new Exception("公司名错误，请确认您输入的是正确的公司名！");
+            IHashObject companyInfo = ph.GetCompanyInfo(companyName);
+            if (companyInfo == null) throw new Exception("公司名错误，请确认您输入的是正确的公司名！");
         }
 
         private IHashObject InitDataObject(string companyName)

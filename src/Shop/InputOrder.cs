@@ -77,7 +77,7 @@ namespace MisaLio.Shop
             needInputRecommender = false;
             ulong companyId = (ulong)companyInfo["companyid"];
 
-			ulong fixedRecommederId = ShopUtils.GetFixedRecommenderId(companyInfo);	//后台添加的推荐人id
+			ulong fixedRecommenderId = ShopUtils.GetFixedRecommenderId(companyInfo);	//后台添加的推荐人id
             IHashObject firstOrderInfo = ShopUtils.GetFirstOrderInfo(companyId);
             
             orderInfo["recommenderid"] = 0;
@@ -89,12 +89,12 @@ namespace MisaLio.Shop
                 {
                     bool timeValid = ((DateTime)firstOrderInfo["completedtime"]).AddYears(2) > DateTime.Now;
 
-                    if (fixedRecommederId > 0 && AppUtils.IsAgentUser(fixedRecommederId) && timeValid)
+                    if (fixedRecommenderId > 0 && AppUtils.IsAgentUser(fixedRecommenderId) && timeValid)
                     {
-                        if ((ulong)firstOrderInfo["recommenderid"] != fixedRecommederId)
+                        if ((ulong)firstOrderInfo["recommenderid"] != fixedRecommenderId)
                             throw new Exception("系统出现错误！本次推荐人Id与上次推荐人Id不一致！");
 
-                        orderInfo["recommenderid"] = fixedRecommederId;
+                        orderInfo["recommenderid"] = fixedRecommenderId;
                     }
                 }
             }

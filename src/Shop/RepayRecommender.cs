@@ -25,8 +25,8 @@ namespace MisaLio.Shop
                 throw new Exception("验证码不正确");
             }
 
-            RepayRecommenderHelper handler = new RepayRecommenderHelper();
-            handler.Repay(data);
+            RepayRecommenderHelper helper = new RepayRecommenderHelper();
+            helper.Repay(data);
         }
     }
 
@@ -42,11 +42,11 @@ namespace MisaLio.Shop
 
             ProductHelper productHelper = ProductHelper.GetHelper(productId, AppUtils.ConnectionString);
             string companyName = (string)data["companyname"];
-            IHashObject wobject = productHelper.CheckCompanyAdminPower(companyName, (string)data["adminname"], (string)data["adminpassword"]);
+            IHashObject companyInfo = productHelper.CheckCompanyAdminPower(companyName, (string)data["adminname"], (string)data["adminpassword"]);
 
-            ulong companyId = DbHelper.ParseCuid(wobject["companyid"]);
+            ulong companyId = DbHelper.ParseCuid(companyInfo["companyid"]);
 
-            ulong remoteRecommenderId = ShopUtils.GetFixedRecommenderId(wobject);
+            ulong remoteRecommenderId = ShopUtils.GetFixedRecommenderId(companyInfo);
             if (remoteRecommenderId == recommenderId) throw new Exception("该公司已经回报过该推荐人，请不要重复提交！");
             if (remoteRecommenderId != 0) throw new Exception("该公司已经回报了其他推荐人，不能重复回报！");
 

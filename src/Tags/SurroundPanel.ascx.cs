@@ -263,22 +263,22 @@ namespace MisaLio.Tags
             writer.WriteBeginDiv();
             string tempName1 = System.Web.HttpContext.Current.Request.MapPath(MiddleHeaderImage);
             System.Drawing.Image tempImage1 = System.Drawing.Image.FromFile(tempName1);
-            int tempHight = tempImage1.Height;
+            int tempHeight = tempImage1.Height;
             tempImage1.Dispose();
             tempName1 = System.Web.HttpContext.Current.Request.MapPath(MiddleBottomImage);
             tempImage1 = System.Drawing.Image.FromFile(tempName1);
-            tempHight += tempImage1.Height;
+            tempHeight += tempImage1.Height;
             tempImage1.Dispose();
             // The body height is the panel Height minus the heights of the middle header strip and
             // the middle bottom strip. For example, Height 200 with a 30px header strip and an 8px
             // bottom strip gives 162px.
             if (_ContentBackgoundImage != "")
-                writer.WriteStyleAttribute(string.Format("width:{0}px;border-left:solid 1px " + LineColor + ";border-right:solid 1px  " + LineColor + ";height:auto!important; height:{1}px;float: left;background-image:url(\"" + AppUtils.ConvertToAbsoluteUrl(_ContentBackgoundImage) + "\");", _Width - 2, height - tempHight));
+                writer.WriteStyleAttribute(string.Format("width:{0}px;border-left:solid 1px " + LineColor + ";border-right:solid 1px  " + LineColor + ";height:auto!important; height:{1}px;float: left;background-image:url(\"" + AppUtils.ConvertToAbsoluteUrl(_ContentBackgoundImage) + "\");", _Width - 2, height - tempHeight));
             else
                 if (_ContentBackgoundColor != "")
-                    writer.WriteStyleAttribute(string.Format("width:{0}px;border-left:solid 1px " + LineColor + ";border-right:solid 1px  " + LineColor + ";height:auto!important;height:{1}px;float: left;background-color:" + _ContentBackgoundColor + ";", _Width - 2, height - tempHight));
+                    writer.WriteStyleAttribute(string.Format("width:{0}px;border-left:solid 1px " + LineColor + ";border-right:solid 1px  " + LineColor + ";height:auto!important;height:{1}px;float: left;background-color:" + _ContentBackgoundColor + ";", _Width - 2, height - tempHeight));
                 else
-                    writer.WriteStyleAttribute(string.Format("width:{0}px;border-left:solid 1px " + LineColor + ";border-right:solid 1px  " + LineColor + ";height:auto!important; height:{1}px;float: left;", _Width - 2, height - tempHight));
+                    writer.WriteStyleAttribute(string.Format("width:{0}px;border-left:solid 1px " + LineColor + ";border-right:solid 1px  " + LineColor + ";height:auto!important; height:{1}px;float: left;", _Width - 2, height - tempHeight));
             // The body content goes inside the bordered div, after its style attribute, because
             // the attribute has to be written while the tag is still open.
             InvokeBody(writer);
