@@ -217,7 +217,7 @@ namespace MisaLio.Member
                     return;
                 }
 
-                IHashObject userInfo = Login_TempPassword(dbHelper, userName, password, ip);
+                Login_TempPassword(dbHelper, userName, password, ip);
             }
         }
 

@@ -13,7 +13,7 @@ namespace MisaLio.Other
         {
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
-                string sql = string.Format(@"select *, '' as limitdisgest,'' as title from customeraward   order by datetime desc ");
+                string sql = @"select *, '' as limitdisgest,'' as title from customeraward   order by datetime desc ";
                 DataTable dt = dbHelper.ExecuteSQL(sql);
 
                 for (int i = 0; i < dt.Rows.Count; i++)

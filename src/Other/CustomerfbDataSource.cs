@@ -19,8 +19,8 @@ namespace MisaLio.Other
         protected override void DoPrepare(Carpa.Web.Script.DbHelper dbHelper, Carpa.Web.Script.SqlPagerParams pagerParams)
         {
 
-                pagerParams.SelectClause = string.Format(
-                    @"select *  from customerfeedbacks where isdeleted=0  order by addtime desc");
+                pagerParams.SelectClause =
+                    @"select *  from customerfeedbacks where isdeleted=0  order by addtime desc";
 
 
         }

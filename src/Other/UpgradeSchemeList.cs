@@ -9,10 +9,7 @@ namespace MisaLio.Other
         {
             base.Initialize();
             ulong productID = Convert.ToUInt64(Request["productid"]);
-            using (DbHelper dbHelper = AppUtils.CreateDbHelper())
-            {
-                Context["list"] = new UpgradeSchemeListDataSource(productID);
-            }
+            Context["list"] = new UpgradeSchemeListDataSource(productID);
 
             switch (productID)
             {

@@ -63,7 +63,6 @@ namespace MisaLio.Other
                 //config	播放器配置选项
                 string config = "1:自动播放|0:连续播放|100:默认音量|2:控制栏位置|2:控制栏显示|0x000033:主体颜色|60:主体透明度|0x66ff00:光晕颜色|0xffffff:图标颜色|0xffffff:文字颜色|:logo文字|:logo地址|:结束swf地址";
                 string content = "<div id='flashcontent'></div>";
-                content = content ?? "";
                 content += "<object classid='clsid:d27cdb6e-ae6d-11cf-96b8-444553540000' codebase='http://fpdownload.macromedia.com/pub/shockwave/cabs/flash/swflash.cab#version=6,0,0,0' width='" + width + "' height='" + height + "'>";
                 content += "<param name='movie' value='" + videoFolder + "player.swf'><param name='quality' value='high'>";
                 content += "<param name='menu' value='false'><param name='wmode' value='opaque'>";
@@ -74,7 +73,6 @@ namespace MisaLio.Other
                     "&vcastr_title=" + title +
                     "&vcastr_config=" + config + "'  menu='false' quality='high' width='" + width + "' height='" + height + "'  type='application/x-shockwave-flash' pluginspage='http://www.macromedia.com/go/getflashplayer' />";
                 content += "</object>";
-                content = content ?? "";
 
                 Context["content"] = content;
                 Context["downUrl"] = path;

@@ -40,7 +40,7 @@ namespace MisaLio.Other
                     Context["pagePath"] = AppUtils.CreatePathObject(
                          new string[] { "首页", "在线服务", "在线CRM E3", "视频教程列表" },
                          new string[] { this.Context.ConvertUrl("~/Main.gspx"), "", this.Context.ConvertUrl("~/Product/CrmE3.gspx"), "" }
-                         ); ;
+                         );
                     Context["productname"] = "在线CRM E3";
                     break;
                 case 4:

@@ -101,7 +101,7 @@ namespace MisaLio.Product
         {
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
-                string name = string.Empty; ;
+                string name = string.Empty;
                 string productId = data["productid"].ToString();
                 if (productId == "1" || productId == "2")
                     name = "companycount_jxc";

@@ -26,7 +26,7 @@ namespace MisaLio.Shop
             Stream stream = response.GetResponseStream();
 
             StreamReader sreader = new StreamReader(stream);
-            String strHtml = sreader.ReadToEnd();
+            sreader.ReadToEnd();
             sreader.Close();
 
             response.Close();
@@ -37,23 +37,23 @@ namespace MisaLio.Shop
         private string BuildReturnUrl()
         {
             //商户帐号
-            string merchantAcctId = Request.Form["merchantAcctId"].ToString().Trim();
+            string merchantAcctId = Request.Form["merchantAcctId"].Trim();
             //网关版本。固定值
-            string version = Request.Form["version"].ToString().Trim();
+            string version = Request.Form["version"].Trim();
             //语言种类，1代表中文显示。固定值
-            string language = Request.Form["language"].ToString().Trim();
+            string language = Request.Form["language"].Trim();
             //签名类型,1代表MD5签名。固定值
-            string signType = Request.Form["signType"].ToString().Trim();
+            string signType = Request.Form["signType"].Trim();
             //支付方式。
-            string payType = Request.Form["payType"].ToString().Trim();
+            string payType = Request.Form["payType"].Trim();
             //银行代码。固定值
             string bankId = "CBK";
             //商户订单号
-            string orderId = Request.Form["orderId"].ToString().Trim();
+            string orderId = Request.Form["orderId"].Trim();
             //商户订单时间
-            string orderTime = Request.Form["orderTime"].ToString().Trim();
+            string orderTime = Request.Form["orderTime"].Trim();
             //订单金额
-            string orderAmount = Request.Form["orderAmount"].ToString().Trim();
+            string orderAmount = Request.Form["orderAmount"].Trim();
 
             //快钱交易号，商户每一笔交易都会在快钱生成一个交易号。
             string dealId = DbHelper.NewCuid().ToString();
@@ -62,14 +62,14 @@ namespace MisaLio.Shop
             //快钱交易时间，快钱对交易进行处理的时间,格式：yyyyMMddHHmmss，如：20071117020101
             string dealTime = "20080101010101";
             //商户实际支付金额 以分为单位。比方10元，提交时金额应为1000。该金额代表商户快钱账户最终收到的金额。
-            string payAmount = Request.Form["orderAmount"].ToString().Trim();
+            string payAmount = Request.Form["orderAmount"].Trim();
             //费用，快钱收取商户的手续费，单位为分。
             string fee = "2";
 
             //扩展字段1
-            string ext1 = Request.Form["ext1"].ToString().Trim();
+            string ext1 = Request.Form["ext1"].Trim();
             //扩展字段2
-            string ext2 = Request.Form["ext2"].ToString().Trim();
+            string ext2 = Request.Form["ext2"].Trim();
 
             //处理结果， 10支付成功，11 支付失败
             string payResult = "10";

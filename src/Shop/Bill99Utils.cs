@@ -80,25 +80,25 @@ namespace MisaLio.Shop
             HttpRequest Request,Bill99ReceiveHandler	receiveHandler)
         {
 
-            string merchantAcctId = Request["merchantAcctId"].ToString().Trim();
-            string version = Request["version"].ToString().Trim(); ;			// 網關版本，固定值：v2.0
-            string language = Request["language"].ToString().Trim(); ;			// 語言種類，固定值：1
-            string signType = Request["signType"].ToString().Trim(); ;			// 簽名類型,固定值：1
-            string payType = Request["payType"].ToString().Trim(); ;				// 支付方式
-            string bankId = Request["bankId"].ToString().Trim(); ;					// 銀行代碼，01000000
-            string orderId = Request["orderId"].ToString().Trim(); ;				// 商戶訂單號
-            string orderTime = Request["orderTime"].ToString().Trim(); ;			// 商戶訂單提交時間，格式：yyyyMMddHHmmss，如：20080101010101
-            string orderAmount = Request["orderAmount"].ToString().Trim(); ;		// 商戶訂單金額
-            string dealId = Request["dealId"].ToString().Trim(); ;					// 快錢交易號
-            string bankDealId = Request["bankDealId"].ToString().Trim(); ;			// 銀行交易號
-            string dealTime = Request["dealTime"].ToString().Trim(); ;				// 快錢交易時間，格式：yyyyMMddHHmmss，如：20080101010101
-            string payAmount = Request["payAmount"].ToString().Trim(); ;			// 商戶實際支付金額
-            string fee = Request["fee"].ToString().Trim(); ;							// 交易手續費
-            string ext1 = Request["ext1"].ToString().Trim(); ;						// 扩展字段1
-            string ext2 = Request["ext2"].ToString().Trim(); ;						// 扩展字段2
-            string payResult = Request["payResult"].ToString().Trim(); ;			// 支付結果，10：支付成功；11：支付失敗；00：訂單申請成功；01：訂單申請失敗
-            string errCode = Request["errCode"].ToString().Trim(); ;				// 錯誤代碼
-            string signMsg = Request["signMsg"].ToString().Trim(); ;				// 簽名字符串
+            string merchantAcctId = Request["merchantAcctId"].Trim();
+            string version = Request["version"].Trim();			// 網關版本，固定值：v2.0
+            string language = Request["language"].Trim();			// 語言種類，固定值：1
+            string signType = Request["signType"].Trim();			// 簽名類型,固定值：1
+            string payType = Request["payType"].Trim();				// 支付方式
+            string bankId = Request["bankId"].Trim();					// 銀行代碼，01000000
+            string orderId = Request["orderId"].Trim();				// 商戶訂單號
+            string orderTime = Request["orderTime"].Trim();			// 商戶訂單提交時間，格式：yyyyMMddHHmmss，如：20080101010101
+            string orderAmount = Request["orderAmount"].Trim();		// 商戶訂單金額
+            string dealId = Request["dealId"].Trim();					// 快錢交易號
+            string bankDealId = Request["bankDealId"].Trim();			// 銀行交易號
+            string dealTime = Request["dealTime"].Trim();				// 快錢交易時間，格式：yyyyMMddHHmmss，如：20080101010101
+            string payAmount = Request["payAmount"].Trim();			// 商戶實際支付金額
+            string fee = Request["fee"].Trim();							// 交易手續費
+            string ext1 = Request["ext1"].Trim();						// 扩展字段1
+            string ext2 = Request["ext2"].Trim();						// 扩展字段2
+            string payResult = Request["payResult"].Trim();			// 支付結果，10：支付成功；11：支付失敗；00：訂單申請成功；01：訂單申請失敗
+            string errCode = Request["errCode"].Trim();				// 錯誤代碼
+            string signMsg = Request["signMsg"].Trim();				// 簽名字符串
 
             string merchantSignMsgVal = "";
             merchantSignMsgVal = appendParam(merchantSignMsgVal, "merchantAcctId", merchantAcctId);
