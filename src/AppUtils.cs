@@ -256,7 +256,7 @@ namespace MisaLio
       {
         IHashObject info = LoginUserInfo;
         if (info.ContainsKey("type"))
-          return ((int)info["type"] & 1) != 0;
+          return ((int)info["type"] & (int)Member.MemberPower.SiteManager) != 0;
         return false;
       }
     }
@@ -267,7 +267,7 @@ namespace MisaLio
       {
         IHashObject info = LoginUserInfo;
         if (info.ContainsKey("type"))
-          return ((int)info["type"] & 2) != 0;
+          return ((int)info["type"] & (int)Member.MemberPower.ForumManager) != 0;
         return false;
       }
     }

@@ -137,11 +137,11 @@ namespace MisaLio
         {
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
-                string vCode = string.Empty;
-                if (type == 1) vCode = "companycount_jxc";
-                if (type == 2) vCode = "companycount_eshop";
-                if (type == 3) vCode = "compnaycount_crm";
-                dbHelper.AddParameter("name",vCode);
+                string name = string.Empty;
+                if (type == 1) name = "companycount_jxc";
+                if (type == 2) name = "companycount_eshop";
+                if (type == 3) name = "compnaycount_crm";
+                dbHelper.AddParameter("name",name);
                 return dbHelper.ExecuteIntSQL("select value from config where name = @name");
             }
         }

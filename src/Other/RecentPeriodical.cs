@@ -14,12 +14,12 @@ namespace MisaLio.Other
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
                 // RunParams is expected as "<limit> <height>" split on one space. For example, "5
-                // 200" shows 5 periodicals at height 200. With fewer than two parts, str[1]
+                // 200" shows 5 periodicals at height 200. With fewer than two parts, param[1]
                 // throws.
                 String runparams = Context.RunParams.ToString();
-                String[] str = runparams.Split(' ');
-                Context["height"] = str[1];
-                IHashObjectList list = OtherHelper.QueryRecentPeriodical(dbHelper, Convert.ToInt32(str[0]));
+                String[] param = runparams.Split(' ');
+                Context["height"] = param[1];
+                IHashObjectList list = OtherHelper.QueryRecentPeriodical(dbHelper, Convert.ToInt32(param[0]));
                 Context["list"] = list;
                 IHashObjectList show = OtherHelper.QueryRecentPeriodicalShow(dbHelper);
                 Context["show"] = show;
