@@ -41,15 +41,15 @@ namespace MisaLio.Forum
         {
             dbHelper.AddParameter("@classifiedid", Id);
             return dbHelper.Select(
-                           "select a.id,a.name,latestissueid,latestissuetitle,threadnumber,issuenumber \r\n" +
-                    "                    from board a where a.classifiedid=@classifiedid order by sequencenum");
+                           @"select a.id,a.name,latestissueid,latestissuetitle,threadnumber,issuenumber 
+                    from board a where a.classifiedid=@classifiedid order by sequencenum");
         }
 
         public static IHashObjectList QueryBoardList(DbHelper dbHelper)
         {
             return dbHelper.Select(
-                           "select a.id,a.name\r\n" +
-                    "                    from board a where (a.classifiedid=1  or a.classifiedid=2) order by sequencenum");
+                           @"select a.id,a.name
+                    from board a where (a.classifiedid=1  or a.classifiedid=2) order by sequencenum");
         }
 
         public static IHashObject QueryBoardInfo(DbHelper dbHelper, ulong Id)

@@ -304,7 +304,8 @@ namespace MisaLio.Member
             dbHelper.AddParameter("@score", AppUtils.GetIntConfig(AppUtils.SystemConfig.registerScore, 10));
             dbHelper.AddParameter("@email", email);
             dbHelper.AddParameter("@phone", tel);
-            dbHelper.ExecuteNonQuerySQL("insert into user (id, name, password, registerdatetime, latestlogindatetime,score,email,phone) \r\n                values (@id, @username, @password, @registerdatetime, @latestlogindatetime,@score,@email,@phone)");
+            dbHelper.ExecuteNonQuerySQL(@"insert into user (id, name, password, registerdatetime, latestlogindatetime,score,email,phone) 
+                values (@id, @username, @password, @registerdatetime, @latestlogindatetime,@score,@email,@phone)");
 
             InternalLogin(dbHelper, username, password, LoginExpireType.OnlyInBrowser);
         }
