@@ -37,9 +37,9 @@ namespace MisaLio
             Context["loginUserName"] = AppUtils.LoginUserName;
             Context["haveLogined"] = AppUtils.HasLogin;
           
-            Context["companycount_jxc"] = GetRegistedNum(1);
-            Context["companycount_eshop"] = GetRegistedNum(2);
-            Context["compnaycount_crm"] = GetRegistedNum(3);
+            Context["companycount_jxc"] = GetRegisteredNum(1);
+            Context["companycount_eshop"] = GetRegisteredNum(2);
+            Context["compnaycount_crm"] = GetRegisteredNum(3);
             InitCustomerList( OtherHelper.QueryRecentCustomerFeedbacks(DbHelper,7));
         }
 
@@ -133,7 +133,7 @@ namespace MisaLio
         /// 注册企业数统计 1 进销存普及版 2.进销存网店版 3.在线CRM
         /// </summary>
         /// <returns></returns>
-        static int GetRegistedNum(int type)
+        static int GetRegisteredNum(int type)
         {
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {

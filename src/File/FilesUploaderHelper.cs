@@ -43,13 +43,13 @@ namespace MisaLio.File
             }
             return FUFileType.ftInvalid;
         } 
-        internal struct UploadFileInfomation
+        internal struct UploadFileInformation
         {
           public string saveFilePath;    //数据库用
           public string uploadFileName;  //数据库用
           public string saveFileName;    //数据库用
           public string saveThumbFileName;  //数据库用
-          public string fileExtention;
+          public string fileExtension;
           public string fileId;
           public int fileSize;
           public UInt64 userId;
@@ -84,12 +84,12 @@ namespace MisaLio.File
             return result + FilesUploaderHelper.FileTypeNames[(int)fileType]; //一般网址不会严格区分大小写
         }
 
-        internal void insertFileInfomation(DbHelper dbHelper, UploadFileInfomation fileInfo)
+        internal void insertFileInformation(DbHelper dbHelper, UploadFileInformation fileInfo)
         {
             dbHelper.AddParameter("@filePath", fileInfo.saveFilePath);
             dbHelper.AddParameter("@saveFileName", fileInfo.saveFileName);
             dbHelper.AddParameter("@saveSmallFileName", fileInfo.saveThumbFileName);
-            dbHelper.AddParameter("@fileExtention", fileInfo.fileExtention);
+            dbHelper.AddParameter("@fileExtension", fileInfo.fileExtension);
             dbHelper.AddParameter("@fileSize", fileInfo.fileSize);
             dbHelper.AddParameter("@userid", fileInfo.userId);
             dbHelper.AddParameter("@uploadFileName", fileInfo.uploadFileName);
@@ -98,7 +98,7 @@ namespace MisaLio.File
 
             string sql = @"insert into userfiles (id,filepath, filename, smallfilename, fileextname, 
                     filesize, userid,realfilename,uploaddatetime)
-                    values (@uf_id, @filePath, @saveFileName, @saveSmallFileName, @fileExtention, @fileSize, @userId, @uploadFileName, @uploaddatetime)";
+                    values (@uf_id, @filePath, @saveFileName, @saveSmallFileName, @fileExtension, @fileSize, @userId, @uploadFileName, @uploaddatetime)";
             dbHelper.ExecuteNonQuerySQL(sql);
         }
 
@@ -121,7 +121,7 @@ namespace MisaLio.File
                 throw new Exception("上传的文件不存在或没有内容");
             }
 
-            UploadFileInfomation fileInfo = new UploadFileInfomation();
+            UploadFileInformation fileInfo = new UploadFileInformation();
 
             string curDisk = Carpa.Common.SystemInfo.AppBasePath;
 
@@ -144,14 +144,14 @@ namespace MisaLio.File
                 Directory.CreateDirectory(basePath);
             }
             fileInfo.fileSize = file.ContentLength;
-            fileInfo.fileExtention = System.IO.Path.GetExtension(uploadFileName);
+            fileInfo.fileExtension = System.IO.Path.GetExtension(uploadFileName);
          
-            fileInfo.saveFileName = DbHelper.NewCuid().ToString() + fileInfo.fileExtention;
+            fileInfo.saveFileName = DbHelper.NewCuid().ToString() + fileInfo.fileExtension;
             
             fileInfo.uploadFileName = uploadFileName;
             if (fileType == FUFileType.ftPicture)
             {
-                fileInfo.saveThumbFileName = DbHelper.NewCuid().ToString() + fileInfo.fileExtention;
+                fileInfo.saveThumbFileName = DbHelper.NewCuid().ToString() + fileInfo.fileExtension;
                 System.Drawing.Image image = System.Drawing.Image.FromStream(file.InputStream);
                 using (image)
                 {
@@ -174,7 +174,7 @@ namespace MisaLio.File
 
             fileInfo.fileId = DbHelper.NewCuid().ToString();
             fileInfo.userId = AppUtils.LoginUserId;
-            insertFileInfomation(dbHelper, fileInfo);
+            insertFileInformation(dbHelper, fileInfo);
 
             file.SaveAs(basePath + "/" + fileInfo.saveFileName);
             return fileInfo.fileId;

@@ -129,8 +129,8 @@ namespace MisaLio.Forum
             {
                 return null;
             }
-            ulong rissueId = DbHelper.ParseCuid(issue["replyissueid"]);
-            IHashObject postIssue = rissueId == 0 ? issue : QueryIssueInfo(dbHelper, rissueId);
+            ulong replyIssueId = DbHelper.ParseCuid(issue["replyissueid"]);
+            IHashObject postIssue = replyIssueId == 0 ? issue : QueryIssueInfo(dbHelper, replyIssueId);
             if (postIssue == null)
             {
                 return null;

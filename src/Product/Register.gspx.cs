@@ -74,7 +74,7 @@ namespace MisaLio.Product
             regInfo["message"] = invokeResult.Message;
             if (invokeResult.Result == "ok")
             {
-                AddRegistedNum(data);
+                AddRegisteredNum(data);
                 if (data["productid"].ToString() == "1" && (bool)data["regalipay"])
                 {
                     CommonAliPay.AliPay aliPay = new CommonAliPay.AliPay();
@@ -97,7 +97,7 @@ namespace MisaLio.Product
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        static private void AddRegistedNum(HashObject data)
+        static private void AddRegisteredNum(HashObject data)
         {
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
             {
